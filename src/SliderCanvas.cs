@@ -13,13 +13,9 @@ using System.Drawing;
 using System.Collections.Generic;
 using SMath.Controls;
 using SMath.Drawing;
-using SMath.Drawing.Export;
 using SMath.Math;
-using SMath.Math.Calculation;
 using SMath.Math.Numeric;
 using SMath.Manager;
-using SMath.Settings;
-using SMath.Settings.Expression;
 using System.Globalization;
 using Graphics = SMath.Drawing.Graphics;
 

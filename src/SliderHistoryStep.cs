@@ -1,12 +1,7 @@
 using System;
 
-using SMath.Control;
-using SMath.Control.Manager;
-using SMath.Math.RichText;
 using SMath.Manager;
 using SMath.Controls;
-using SMath.Interaces;
-using SMath.Math.Realtime;
 using SMath.Math;
 
 

@@ -75,6 +75,14 @@ namespace SliderRegion
         {
             Interval = 400 // time in milliseconds
         };
+        /// <summary>
+        /// Enabled by a press on the canvas and disabled by its own Tick after the system's
+        /// double-click time, so a second press while it runs is a double-click.
+        /// </summary>
+        private System.Windows.Forms.Timer dblclick = new System.Windows.Forms.Timer()
+        {
+            Interval = SystemInformation.DoubleClickTime
+        };
 
         /// <summary>
         /// Like every property down to ShowTicksLabels, this stores nothing itself and reads and
@@ -321,6 +329,7 @@ namespace SliderRegion
             this.UpdateValueLabelText(false);
             // Wheel and key steps end here once the timer expires without another step.
             this._MouseWheelTimer.Elapsed += this.UpdateOnMouseWheelStop;
+            this.dblclick.Tick += (sender, e) => this.dblclick.Enabled = false;
             // Losing focus redraws the worksheet so that the value label painted outside the
             // slider disappears.
             this.FocusChanged += (RegionEventHandler)(e =>
