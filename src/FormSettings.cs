@@ -28,8 +28,8 @@ namespace SliderRegion
         private readonly TextBox increment = new TextBox { Name = "increment" };
         private readonly TextBox tickFrequency = new TextBox { Name = "tickFrequency" };
         private readonly NumericUpDown decimalPlaces = new NumericUpDown { Name = "decimalPlaces", Minimum = 0, Maximum = 15 };
-        private readonly CheckBox showThumbLabel = new CheckBox { Name = "showThumbLabel", Text = "Value label on the thumb" };
-        private readonly CheckBox showTicksLabels = new CheckBox { Name = "showTicksLabels", Text = "Tick labels" };
+        private readonly CheckBox showThumbLabel = new CheckBox { Name = "showThumbLabel", Text = "Value label on the thumb", AutoSize = true };
+        private readonly CheckBox showTicksLabels = new CheckBox { Name = "showTicksLabels", Text = "Tick labels", AutoSize = true };
         private readonly Label message = new Label { Name = "message", ForeColor = Color.Red, AutoSize = true };
 
         public FormSettings(SliderRegion region)
@@ -73,7 +73,7 @@ namespace SliderRegion
             var ok = new Button { Name = "ok", Text = "OK" };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
             ok.Click += (sender, e) => Apply();
-            AddRow("", new FlowLayoutPanel { AutoSize = true, Controls = { ok, cancel } });
+            AddRow("", new FlowLayoutPanel { AutoSize = true, WrapContents = false, Controls = { ok, cancel } });
             AcceptButton = ok;
             CancelButton = cancel;
             Controls.Add(table);

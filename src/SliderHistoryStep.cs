@@ -55,6 +55,8 @@ namespace SliderRegion
             reg.ShowThumbLabel = ShowThumbValue;
             reg.ShowTicksLabels = ShowTickValues;
             reg.GetCanvas().Size = CanvSize;
+            // The canvas' list of labels must follow the restored range and step.
+            reg.GetCanvas().UpdateValuesList();
 
             // Value is assigned after the range, step and canvas size are restored, and only when
             // it differs, so evaluation runs only for an actual value change.

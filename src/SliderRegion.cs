@@ -715,13 +715,13 @@ namespace SliderRegion
                 if (wheelDelta > 0)
                 {
                     this.ControlEvent |= SliderRegion.ControlEvents.MouseWheelIncrease;
-                    this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelDecrease);
+                    this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelIncrease);
                     this.Value += this.Increment;
                 }
                 else
                 {
                     this.ControlEvent |= SliderRegion.ControlEvents.MouseWheelDecrease;
-                    this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelIncrease);
+                    this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelDecrease);
                     // When the value sits at a maximum that is not a multiple of Increment, the
                     // first step down snaps to the multiple below it; with a maximum of 10 and an
                     // increment of 3, 10 % 3 is 1, so the value becomes 9 and not 7.

@@ -11,18 +11,25 @@ namespace SliderRegion.Controls
     {
         public int Increment { get; set; }
 
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return Direction(keyData) != 0 || base.IsInputKey(keyData);
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Right)
-                Step(1);
-            else if (e.KeyCode == Keys.Down || e.KeyCode == Keys.Left)
-                Step(-1);
-            else
+            if (Direction(e.KeyData) == 0)
             {
                 base.OnKeyDown(e);
                 return;
             }
+            Step(Direction(e.KeyData));
             e.Handled = true;
+        }
+
+        private static int Direction(Keys key)
+        {
+            return key == Keys.Up || key == Keys.Right ? 1 : key == Keys.Down || key == Keys.Left ? -1 : 0;
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)

@@ -30,10 +30,10 @@ namespace SMath.Controls
                 new ToolStripMenuItem("Open...", null, (s, e) => Ask(new OpenFileDialog(), Open)),
                 new ToolStripMenuItem("Save...", null, (s, e) => Ask(new SaveFileDialog { FileName = this.path }, file => document.Save(file, plugin)))));
             menu.Items.Add(new ToolStripMenuItem("Edit", null,
-                new ToolStripMenuItem("Undo", null, (s, e) => document.History.Undo(), Keys.Control | Keys.Z),
-                new ToolStripMenuItem("Redo", null, (s, e) => document.History.Redo(), Keys.Control | Keys.Y),
-                new ToolStripMenuItem("Paste", null, (s, e) => { if (focused != null) focused.Paste(this); }, Keys.Control | Keys.V),
-                new ToolStripMenuItem("Duplicate", null, (s, e) => Duplicate(), Keys.Control | Keys.D)));
+                new ToolStripMenuItem("Undo", null, (s, e) => document.History.Undo()),
+                new ToolStripMenuItem("Redo", null, (s, e) => document.History.Redo()),
+                new ToolStripMenuItem("Paste", null, (s, e) => { if (focused != null) focused.Paste(this); }),
+                new ToolStripMenuItem("Duplicate", null, (s, e) => Duplicate())));
             menu.Items.AddRange(plugin.GetMenuItems(new SessionProfile()).Select(ToMenuItem).ToArray());
             sheet.Paint += PaintSheet;
             sheet.MouseDown += PressSheet;
