@@ -8,10 +8,10 @@ namespace SliderRegion
     /// </summary>
     internal static class Resources
     {
-        public static readonly Bitmap menu = Load("menu");
-        public static readonly Bitmap locked = Load("locked");
-        public static readonly Bitmap thumb = Load("thumb");
-        public static readonly Bitmap thumb_active = Load("thumb_active");
+        public static Bitmap menu { get; } = Load("menu");
+        public static Bitmap locked { get; } = Load("locked");
+        public static Bitmap thumb { get; } = Load("thumb");
+        public static Bitmap thumb_active { get; } = Load("thumb_active");
 
         private static Bitmap Load(string name)
         {

@@ -233,6 +233,7 @@ namespace SMath.Controls
             var list = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
             Controls.Add(list);
             var document = new Document { Invoker = this, Status = DocumentStatus.Presentation };
+            document.Evaluated += () => WorksheetWindow.PrintResults(document);
             document.Load(path, plugin);
             foreach (var region in document.InReadingOrder)
             {
@@ -249,7 +250,6 @@ namespace SMath.Controls
                     list.Controls.Add(label);
                 }
             }
-            document.Evaluated += () => WorksheetWindow.PrintResults(document);
         }
     }
 }
