@@ -238,10 +238,11 @@ namespace SMath.Controls
         /// <summary>Measures the label beside the canvas: the description, or else the name.</summary>
         public void PrePainter()
         {
-            string label = ShowDescription ? DescriptionText : Terms[0].Text;
             using (var graphics = SMath.Drawing.Graphics.Specifics.GraphicsFromBitmap(SMath.Drawing.Graphics.Specifics.CreateBitmap(1, 1)))
-                Description.Size = Size.Ceiling(graphics.MeasureString(label, LabelFont));
+                Description.Size = Size.Ceiling(graphics.MeasureString(Label, LabelFont));
         }
+
+        private string Label { get { return ShowDescription ? DescriptionText : Terms[0].Text; } }
 
         private static readonly SMath.Drawing.FontInfo LabelFont = new SMath.Drawing.FontInfo("Arial", 10f, SMath.Drawing.FontfaceStyle.Regular);
 
@@ -253,7 +254,7 @@ namespace SMath.Controls
             var at = DescriptionLocation == ElementPosition.Left
                 ? new PointF(e.ClipRectangle.X - label.Width - 2, e.ClipRectangle.Y + (canv.Size.Height - label.Height) / 2f)
                 : new PointF(e.ClipRectangle.X, e.ClipRectangle.Y - label.Height);
-            e.Graphics.DrawString(ShowDescription ? DescriptionText : Terms[0].Text, LabelFont, SMath.Drawing.ColorBrushes.Black, at.X, at.Y, SMath.Drawing.StringOptions.GenericDefault);
+            e.Graphics.DrawString(Label, LabelFont, SMath.Drawing.ColorBrushes.Black, at.X, at.Y, SMath.Drawing.StringOptions.GenericDefault);
         }
 
         /// <summary>A letter, a digit or '_' is added to the name; Backspace deletes its last character.</summary>
