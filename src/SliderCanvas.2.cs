@@ -137,6 +137,14 @@ namespace SliderRegion
         private StringFormat _LabelFormatCenter = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
         private StringFormat _LabelFormatLeft = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center };
         private StringFormat _LabelFormatRight = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center };
+        /// <summary>
+        /// The invariant number format with the session's decimal symbol; when that symbol is a
+        /// comma, a space sets the groups apart instead, so the two marks never read alike.
+        /// </summary>
+        private NumberFormatInfo LabelNumberFormat
+        {
+            get { return new NumberFormatInfo { NumberDecimalSeparator = SessionProfile.DecimalSymbol.ToString(), NumberGroupSeparator = SessionProfile.DecimalSymbol == ',' ? " " : "," }; }
+        }
         private Color _BackgroundColor = Color.White;
         private Color _FrameColor = Color.FromArgb(0xff, 0x20, 0x20, 0x2F);
         private Color _TrackColor = Color.FromArgb(0xff, 0x40, 0x40, 0x40);
@@ -287,10 +295,9 @@ namespace SliderRegion
                 RectangleF PositionRectangle = new RectangleF(PositionX, PositionY, _ThumbLabelSize.Width, _ThumbLabelSize.Height);
                 Rectangle BackgroundRectangle = new Rectangle(PositionX, PositionY + 1, _ThumbLabelSize.Width, _ThumbLabelSize.Height - 1);
                 e.Graphics.FillRectangle(Brushes.Black, BackgroundRectangle);
-                // Values are formatted invariantly and then '.' is swapped for the session's
-                // decimal symbol. Because "N" also inserts ',' group separators, those separators
-                // stay as commas.
-                e.Graphics.DrawString(Value.ToString("N" + DecimalPlaces, CultureInfo.InvariantCulture).Replace('.', SessionProfile.DecimalSymbol), _ThumbLabelFont, Brushes.White,
+                // Values are formatted with the session's decimal symbol; "N" also inserts group
+                // separators, which are spaces when that symbol is a comma.
+                e.Graphics.DrawString(Value.ToString("N" + DecimalPlaces, LabelNumberFormat), _ThumbLabelFont, Brushes.White,
                                   PositionRectangle, _LabelFormatCenter);
             }
             
@@ -368,10 +375,12 @@ namespace SliderRegion
             // The track is centered on the thumb's height, with a thickness of _PaddingTransversal
             // (3 pixels).
             RectangleF BackTrack = new RectangleF(MinX - ExtraLength, TrackY + _ThumbMargin + Resources.thumb.Height / 2 - 1, _TrackbarLength + 2 * ExtraLength, _PaddingTransversal);
-            e.Graphics.FillRectangle(new SolidBrush(_TrackColor), BackTrack);
+            using (var TrackBrush = new SolidBrush(_TrackColor))
+                e.Graphics.FillRectangle(TrackBrush, BackTrack);
             // The filled part runs from the track start to the value, which gives the
             // left-to-right fill.
-            e.Graphics.DrawLine(new Pen(_ActiveTrackColor, 3), BackTrack.X, BackTrack.Y + 1, BackTrack.X + ActiveX, BackTrack.Y + 1);
+            using (var ActivePen = new Pen(_ActiveTrackColor, 3))
+                e.Graphics.DrawLine(ActivePen, BackTrack.X, BackTrack.Y + 1, BackTrack.X + ActiveX, BackTrack.Y + 1);
             // The image's left edge sits at the active point minus one. Combined with ExtraLength,
             // this roughly centers the thumb over the value.
             Point ThumbLocation = new Point((int)BackTrack.X + ActiveX - 1, TrackY + _ThumbMargin);
@@ -463,9 +472,11 @@ namespace SliderRegion
                 }
             }
             RectangleF BackTrack = new RectangleF(TrackX + _ThumbMargin + Resources.thumb.Width/2 - 1, MinY - ExtraLength, _PaddingTransversal, _TrackbarLength + 2 * ExtraLength);
-            e.Graphics.FillRectangle(new SolidBrush(_TrackColor), BackTrack);
+            using (var TrackBrush = new SolidBrush(_TrackColor))
+                e.Graphics.FillRectangle(TrackBrush, BackTrack);
             // The vertical fill runs from the bottom of the track up to the value.
-            e.Graphics.DrawLine(new Pen(_ActiveTrackColor, 3), BackTrack.X + 1, BackTrack.Bottom, BackTrack.X + 1, BackTrack.Y+ActiveY);
+            using (var ActivePen = new Pen(_ActiveTrackColor, 3))
+                e.Graphics.DrawLine(ActivePen, BackTrack.X + 1, BackTrack.Bottom, BackTrack.X + 1, BackTrack.Y+ActiveY);
             Point ThumbLocation = new Point(TrackX + _ThumbMargin, (int)BackTrack.Y + ActiveY - 1);
             if (ThumbActive == false)
             {
@@ -607,7 +618,7 @@ namespace SliderRegion
                         Value = MaxValue;
                     else if (NewValue <= MinValue)
                         Value = MinValue;
-                    else if (NewValue > (MaxValue - (MaxValue % Increment)/2))
+                    else if (NewValue > (MaxValue - ((MaxValue - MinValue) % Increment)/2))
                         Value = MaxValue;
                     else
                         Value = MinValue + Math.Round((NewValue - MinValue) / Increment) * Increment;
@@ -750,9 +761,9 @@ namespace SliderRegion
             // produce a huge list.
             for (decimal i=MinValue; i< Math.Min(MaxValue, MinValue+_GlobalEmptyTransversal * Increment); i+= Increment)
             {
-                _ValuesBuffer.Add(i.ToString("N" + DecimalPlaces, CultureInfo.InvariantCulture).Replace('.',SessionProfile.DecimalSymbol));
+                _ValuesBuffer.Add(i.ToString("N" + DecimalPlaces, LabelNumberFormat));
             }
-            _ValuesBuffer.Add(MaxValue.ToString("N" + DecimalPlaces, CultureInfo.InvariantCulture).Replace('.', SessionProfile.DecimalSymbol));
+            _ValuesBuffer.Add(MaxValue.ToString("N" + DecimalPlaces, LabelNumberFormat));
             _Values = _ValuesBuffer.ToArray();
         }
 
@@ -761,7 +772,8 @@ namespace SliderRegion
             float width = 0;
             float height = 0;
             // A 1x1 bitmap provides a Graphics object for measuring text outside of painting.
-            using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+            using (Bitmap MeasureBitmap = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(MeasureBitmap))
             {
                 for (int i = 0; i < _Values.Length; i++)
                 {
@@ -783,7 +795,8 @@ namespace SliderRegion
         {
             float width = 0;
             float height = 0;
-            using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+            using (Bitmap MeasureBitmap = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(MeasureBitmap))
             {
                     SizeF measure0 = g.MeasureString(_Values[0] + "#", _TicksLabelFont);
                     SizeF measure1 = g.MeasureString(_Values[_Values.Length-1] + "#", _TicksLabelFont);

@@ -103,6 +103,14 @@ namespace SliderRegion
 		private readonly StringOptions _LabelFormatCenter = StringOptions.GenericDefault;
 		private readonly StringOptions _LabelFormatLeft = StringOptions.GenericDefault;
 		private readonly StringOptions _LabelFormatRight = StringOptions.GenericDefault;
+		/// <summary>
+		/// The invariant number format with the session's decimal symbol; when that symbol is a
+		/// comma, a space sets the groups apart instead, so the two marks never read alike.
+		/// </summary>
+		private NumberFormatInfo LabelNumberFormat
+		{
+			get { return new NumberFormatInfo { NumberDecimalSeparator = SessionProfile.DecimalSymbol.ToString(), NumberGroupSeparator = SessionProfile.DecimalSymbol == ',' ? " " : "," }; }
+		}
 		private readonly Color _BackgroundColor = Color.White;
 		private readonly Color _FrameColor = Color.FromArgb(255, 32, 32, 47);
 		private readonly Color _TrackColor = Color.FromArgb(255, 64, 64, 64);
@@ -252,9 +260,9 @@ namespace SliderRegion
                     e.Graphics.FillRectangle(ColorBrushes.Black, lRect.X, lRect.Y, lRect.Width, lRect.Height);
                     // The text is centred with _ThumbLabelSize, so it depends on
                     // CalculateThumbLabelSize having measured the current text. Example: Value
-                    // 3.14159 with DecimalPlaces 2 formats as "3.14", then the dot becomes the
-                    // session decimal symbol.
-                    e.Graphics.DrawString(Value.ToString("N" + DecimalPlaces.ToString(), CultureInfo.InvariantCulture).Replace('.', SessionProfile.DecimalSymbol), _ThumbLabelFont, ColorBrushes.White, lRect.X + (lRect.Width - _ThumbLabelSize.Width) / 2f, lRect.Y + (lRect.Height - _ThumbLabelSize.Height) / 2f, _LabelFormatCenter);
+                    // 3.14159 with DecimalPlaces 2 formats as "3.14", with the session decimal
+                    // symbol in place of the dot.
+                    e.Graphics.DrawString(Value.ToString("N" + DecimalPlaces.ToString(), LabelNumberFormat), _ThumbLabelFont, ColorBrushes.White, lRect.X + (lRect.Width - _ThumbLabelSize.Width) / 2f, lRect.Y + (lRect.Height - _ThumbLabelSize.Height) / 2f, _LabelFormatCenter);
                 }
 
                 // The overlay darkens the whole region and centres the lock image on it.
@@ -440,8 +448,8 @@ namespace SliderRegion
             // The vertical track is 3 pixels wide and centred on the thumb image's width.
             var trackRect = new RectangleF(x0 + _ThumbMargin + (Resources.thumb.Width / 2) - 1 - (float)(0.5), y0 - slim - (float)(0.5), 3, _TrackbarLength + slim * 2);
 			e.Graphics.FillRectangle(new ColorBrush(_TrackColor), trackRect.X, trackRect.Y, trackRect.Width, trackRect.Height);
-			// The active part fills from the top of the track down to the thumb.
-			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y, trackRect.Width, (float)(cursor));
+			// The active part fills from the thumb down to the bottom of the track, the MinValue end.
+			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y + cursor, trackRect.Width, trackRect.Height - cursor);
 
             // Same centring as the horizontal thumb, along y: the thumb is centred on y0 + cursor.
             var thumbPosition = new PointF((float)(x0 + _ThumbMargin), trackRect.Y + (float)(0.5) + cursor - 1);
@@ -570,10 +578,10 @@ namespace SliderRegion
 					} else if( value <= MinValue) {
 						Value = MinValue;
 					} else {
-						// Example: Min 0, Max 10, Increment 3; 10 % 3 = 1, so values above 9.5 go
-						// to 10. When Increment divides MaxValue, the remainder is 0 and this
+						// Example: Min 0, Max 10, Increment 3; (10 - 0) % 3 = 1, so values above 9.5
+						// go to 10. When Increment divides the range, the remainder is 0 and this
 						// branch cannot apply because value is below MaxValue here.
-						if(value > MaxValue - (MaxValue%Increment)/2) { // remainder is half bigger than increment
+						if(value > MaxValue - ((MaxValue - MinValue)%Increment)/2) { // remainder is half bigger than increment
 							Value = MaxValue;
 						} else {
                             // Math.Round on decimal rounds half to even by default: 1.5 steps
@@ -701,11 +709,11 @@ namespace SliderRegion
 
 			for(var v = MinValue; v < Math.Min(MaxValue, MinValue + _GlobalEmptyTransversal * Increment); v += Increment)
 			{
-				// The invariant "N" format adds comma group separators, for example 1234.5 with
-				// two places becomes "1,234.50" before the dot is replaced.
-				values.Add(v.ToString("N" + DecimalPlaces.ToString(), CultureInfo.InvariantCulture).Replace('.', SessionProfile.DecimalSymbol));
+				// The "N" format adds group separators, for example 1234.5 with two places
+				// becomes "1,234.50", or "1 234,50" when the session decimal symbol is a comma.
+				values.Add(v.ToString("N" + DecimalPlaces.ToString(), LabelNumberFormat));
 			}
-				values.Add(MaxValue.ToString("N" + DecimalPlaces.ToString(), CultureInfo.InvariantCulture).Replace('.', SessionProfile.DecimalSymbol));
+				values.Add(MaxValue.ToString("N" + DecimalPlaces.ToString(), LabelNumberFormat));
 
 			_Values = values.ToArray();
 		}

@@ -91,6 +91,7 @@ namespace SliderRegion
                 h.TickFrequency != TickFrequency ||
                 h.CanvSize != CanvSize ||
                 h.Orientation != Orientation ||
+                h.IsLocked != IsLocked ||
                 h.ShowThumbValue != ShowThumbValue ||
                 ShowTickValues != h.ShowTickValues)
 

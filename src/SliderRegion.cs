@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
-using System.Timers;
 using SMath.Controls;
 using SMath.Manager;
 using SMath.Math;
@@ -51,10 +50,10 @@ namespace SliderRegion
         /// </summary>
         private bool _IsViewerApplication;
         /// <summary>
-        /// Debounce for wheel and key steps: each step stops and restarts it, so Elapsed, handled
-        /// by UpdateOnMouseWheelStop, fires 500 ms after the last step.
+        /// Debounce for wheel and key steps: each step stops and restarts it, so Tick, handled
+        /// by UpdateOnMouseWheelStop on the window's thread, fires 500 ms after the last step.
         /// </summary>
-        private System.Timers.Timer _MouseWheelTimer = new System.Timers.Timer(500.0);
+        private System.Windows.Forms.Timer _MouseWheelTimer = new System.Windows.Forms.Timer() { Interval = 500 };
         /// <summary>
         /// Holds the formatted value; when the thumb label is off, OnPaint draws it as an image
         /// below the focused slider instead of adding it as a control.
@@ -328,7 +327,7 @@ namespace SliderRegion
             // Warning: Do not set any value here -- except events and routines -- because the Evaluation Process is done BEFORE the Tags reading
             this.UpdateValueLabelText(false);
             // Wheel and key steps end here once the timer expires without another step.
-            this._MouseWheelTimer.Elapsed += this.UpdateOnMouseWheelStop;
+            this._MouseWheelTimer.Tick += this.UpdateOnMouseWheelStop;
             this.dblclick.Tick += (sender, e) => this.dblclick.Enabled = false;
             // Losing focus redraws the worksheet so that the value label painted outside the
             // slider disappears.
@@ -393,7 +392,7 @@ namespace SliderRegion
             else if (Terms.Length == 1 && Terms[0].Type == TermType.Operand && (!Terms[0].Text.StartsWith("\"") && !char.IsDigit(Terms[0].Text[0])))
                 store.AddDefinition(Terms[0].Text, new Term[0], Entry.Create((IEnumerable<Term>)new Term[1]
                 {
-                    new Term(((double) (decimal) Value) .ToString().Replace(GlobalProfile.DecimalSymbolSystem, GlobalProfile.DecimalSymbolStandard), TermType.Operand, 0)
+                    new Term(((double) (decimal) Value) .ToString("0.###############").Replace(GlobalProfile.DecimalSymbolSystem, GlobalProfile.DecimalSymbolStandard), TermType.Operand, 0)
                 }));
             else
                 this.ShowError((System.Exception)new MathException(SMath.Manager.Errors.Unknown), (Term)null);
@@ -1088,6 +1087,7 @@ namespace SliderRegion
                 this.TickFrequency = formSettings.RegionBackup.TickFrequency;
                 this.IsLocked = formSettings.RegionBackup.IsLocked;
             }
+            formSettings.Dispose();
             // Whatever the dialog result, the flags are cleared, the label is redrawn and an
             // evaluation is requested so the variable matches the current settings.
             this.ControlEvent = SliderRegion.ControlEvents.None;
@@ -1100,7 +1100,7 @@ namespace SliderRegion
         /// Runs when the wheel debounce expires; it clears both wheel bits while keeping MouseDown,
         /// then evaluates.
         /// </summary>
-        public void UpdateOnMouseWheelStop(object sender, ElapsedEventArgs e)
+        public void UpdateOnMouseWheelStop(object sender, EventArgs e)
         {
             this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelIncrease);
             this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelDecrease);

@@ -57,6 +57,8 @@ namespace SliderRegion.Tests
             slider.Increment = 3;
             slider.Value = 10;
             slider.Focused = true;
+            Thread evaluatedOn = null;
+            sheet.Document.Evaluated += () => evaluatedOn = Thread.CurrentThread;
 
             Type(slider, "-");
             Assert.Equal(9, slider.Value);
@@ -70,8 +72,10 @@ namespace SliderRegion.Tests
             Assert.Equal(0, slider.Value);
             Assert.Equal(SliderRegion.ControlEvents.MouseWheelDecrease, slider.ControlEvent);
 
-            Assert.True(SpinWait.SpinUntil(() => display.DisplayText == "x=0", 3000));
+            // The pause ends on this thread's message loop, as on the window's.
+            Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return display.DisplayText == "x=0"; }, 3000));
             Assert.Equal(SliderRegion.ControlEvents.None, slider.ControlEvent);
+            Assert.Same(Thread.CurrentThread, evaluatedOn);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static SliderRegion.Tests.Worksheet;
@@ -91,13 +92,29 @@ namespace SliderRegion.Tests
             Assert.Equal(9, canvas.Value);
             canvas.UpdateValueOnMouseLocation(new Point(122, 20));
             Assert.Equal(10, canvas.Value);
+            // From 1 in steps of 5 the last step is 6 and 4 is left over, so 9.4 goes to 10, not 11.
+            canvas.MinValue = 1;
+            canvas.Increment = 5;
+            canvas.UpdateValueOnMouseLocation(new Point(120, 20));
+            Assert.Equal(10, canvas.Value);
 
             canvas.Orientation = Orientation.Vertical;
             canvas.UpdateSizes();
             canvas.UpdateValueOnMouseLocation(new Point(20, 20));
             Assert.Equal(10, canvas.Value);
             canvas.UpdateValueOnMouseLocation(new Point(20, 130));
-            Assert.Equal(0, canvas.Value);
+            Assert.Equal(1, canvas.Value);
+        }
+
+        [Fact]
+        public void LabelsKeepTheDecimalCommaApartFromTheGroups()
+        {
+            sheet.Document.SessionProfile.DecimalSymbol = ',';
+            var canvas = SliderWithList("\"max\"≡2500,\"increment\"≡1000,4,1").GetCanvas();
+
+            var labels = typeof(SliderCanvas).GetField("_Values", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(canvas);
+
+            Assert.Equal(new[] { "0", "1 000", "2 000", "2 500" }, labels);
         }
 
         [Theory]
