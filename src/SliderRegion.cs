@@ -307,7 +307,7 @@ namespace SliderRegion
         /// clone gets its own event handlers.
         /// </summary>
         public SliderRegion(SliderRegion region)
-          : base((RegionHolder<SliderCanvas>)region)
+          : base(region)
         {
             this.SettingsVariable = region.SettingsVariable;
             this.ScaleFactorVariable = region.ScaleFactorVariable;
@@ -316,7 +316,7 @@ namespace SliderRegion
 
         public override RegionBase Clone()
         {
-            return (RegionBase)new SliderRegion(this);
+            return new SliderRegion(this);
         }
 
         /// <summary>
@@ -331,20 +331,20 @@ namespace SliderRegion
             this.dblclick.Tick += (sender, e) => this.dblclick.Enabled = false;
             // Losing focus redraws the worksheet so that the value label painted outside the
             // slider disappears.
-            this.FocusChanged += (RegionEventHandler)(e =>
+            this.FocusChanged += e =>
             {
                 if (!this.Focused)
                     this.UpdateWorksheetCanvas();
-            });
+            };
             // When an error appears while the value label is showing, the label is hidden and the
             // worksheet redrawn so it does not overlap the error.
-            this.ErrorOccured += (ErrorOccuredEventHandler)((e, n, o, p) =>
+            this.ErrorOccured += (e, n, o, p) =>
             {
                 if (!this.Focused || !((Control)this._CurrentValueLabel).Visible)
                     return;
                 ((Control)this._CurrentValueLabel).Visible = false;
                 this.UpdateWorksheetCanvas();
-            });
+            };
         }
 
         /// <summary>
@@ -388,14 +388,14 @@ namespace SliderRegion
             // nor starts with a digit; any other content gets an Unknown error with no term
             // highlighted.
             if (idxNotFound != -1)
-                this.ShowError((System.Exception)new MathException(SMath.Manager.Errors.SyntaxError), Terms[idxNotFound]);
+                this.ShowError(new MathException(SMath.Manager.Errors.SyntaxError), Terms[idxNotFound]);
             else if (Terms.Length == 1 && Terms[0].Type == TermType.Operand && (!Terms[0].Text.StartsWith("\"") && !char.IsDigit(Terms[0].Text[0])))
-                store.AddDefinition(Terms[0].Text, new Term[0], Entry.Create((IEnumerable<Term>)new Term[1]
+                store.AddDefinition(Terms[0].Text, new Term[0], Entry.Create(new[]
                 {
-                    new Term(((double) (decimal) Value) .ToString("0.###############").Replace(GlobalProfile.DecimalSymbolSystem, GlobalProfile.DecimalSymbolStandard), TermType.Operand, 0)
+                    new Term(((double)Value).ToString("0.###############").Replace(GlobalProfile.DecimalSymbolSystem, GlobalProfile.DecimalSymbolStandard), TermType.Operand, 0)
                 }));
             else
-                this.ShowError((System.Exception)new MathException(SMath.Manager.Errors.Unknown), (Term)null);
+                this.ShowError(new MathException(SMath.Manager.Errors.Unknown), (Term)null);
             // The base evaluation runs last, after the definition is added to the store or the
             // error is shown.
             base.OnEvaluation(store);
@@ -413,14 +413,14 @@ namespace SliderRegion
                 // the right edge for vertical ones; for a 200-pixel-wide canvas the marker starts
                 // 98 pixels right of the clip origin.
                 if (this.Orientation == System.Windows.Forms.Orientation.Horizontal)
-                    e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.LightGray, (float)e.ClipRectangle.X + (float)(base.canv.Size.Width / 2) - 2f, (float)e.ClipRectangle.Y + (float)base.canv.Size.Height - 4f, 6f, 6f); // indicador de movimento.
+                    e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.LightGray, e.ClipRectangle.X + base.canv.Size.Width / 2 - 2f, e.ClipRectangle.Y + base.canv.Size.Height - 4f, 6f, 6f); // indicador de movimento.
                 else if (this.Orientation == System.Windows.Forms.Orientation.Vertical)
-                    e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.LightGray, (float)e.ClipRectangle.X + (float)base.canv.Size.Width - 4f, (float)e.ClipRectangle.Y + (float)(base.canv.Size.Height / 2) - 2f, 6f, 6f); // indicador de movimento.
+                    e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.LightGray, e.ClipRectangle.X + base.canv.Size.Width - 4f, e.ClipRectangle.Y + base.canv.Size.Height / 2 - 2f, 6f, 6f); // indicador de movimento.
             }
             // A black square at the top-right corner marks a region that is excluded from
             // evaluation.
             if (!this.Evaluable)
-                e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.Black, (float)e.ClipRectangle.Right - 4f, (float)e.ClipRectangle.Y - 2f, 6f, 6f);
+                e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.Black, e.ClipRectangle.Right - 4f, e.ClipRectangle.Y - 2f, 6f, 6f);
             // The value label is drawn only when the region is focused, the thumb label is off,
             // there is no error (ErrorId of -1) and the text is not empty.
             if (!this.Focused || this.ShowThumbLabel || (this.ErrorId != -1 || string.IsNullOrEmpty(((Control)this._CurrentValueLabel).Text)))
@@ -430,7 +430,7 @@ namespace SliderRegion
             // 6, otherwise by 4; a 20-pixel description places it 26 pixels above the region's
             // bottom edge.
             int labelOffset = this.ShowDescription && this.DescriptionLocation == ElementPosition.Left ? ((RegionBase)this.Description).Size.Height + 6 : 4;
-            SMath.Drawing.GraphicsExtensions.DrawImage(e.Graphics, this._CurrentValueLabel.MakeImage(), (float)e.ClipRectangle.Location.X - 2f, (float)e.ClipRectangle.Location.Y + (float)((RegionBase)this).Size.Height - (float)labelOffset);
+            SMath.Drawing.GraphicsExtensions.DrawImage(e.Graphics, this._CurrentValueLabel.MakeImage(), e.ClipRectangle.Location.X - 2f, e.ClipRectangle.Location.Y + ((RegionBase)this).Size.Height - labelOffset);
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace SliderRegion
             if (!this.ShowDescription || !((RegionBase)this.Description).Focused)
             {
                 string text = (string)clipboard.GetData(DataFormats.UnicodeText);
-                if (string.IsNullOrEmpty(text) || char.IsDigit(text[0]) || text.IndexOfAny(new char[8]
+                if (string.IsNullOrEmpty(text) || char.IsDigit(text[0]) || text.IndexOfAny(new[]
                 {
                     '\r',
                     '\n',
@@ -572,7 +572,7 @@ namespace SliderRegion
                     '+',
                     '-',
                     '*'
-                }) != -1 || text.IndexOfAny(new char[1] { '/' }) != -1 || text.IndexOfAny(new char[1] { '!' }) != -1)
+                }) != -1 || text.IndexOfAny(new[] { '/' }) != -1 || text.IndexOfAny(new[] { '!' }) != -1)
                     return false;
                 // Text that fails to convert is not refused here; it falls through to the base
                 // paste.
@@ -600,18 +600,18 @@ namespace SliderRegion
             // A missing "decimalPlaces" keeps the current canvas value.
             this.DecimalPlaces = storage.Properties.GetInt32("decimalPlaces", this.DecimalPlaces);
 
-            this.MaxValue = decimal.Parse(storage.Properties.GetString("maxValue"), (IFormatProvider)CultureInfo.InvariantCulture);
-            this.MinValue = decimal.Parse(storage.Properties.GetString("minValue"), (IFormatProvider)CultureInfo.InvariantCulture);
+            this.MaxValue = decimal.Parse(storage.Properties.GetString("maxValue"), CultureInfo.InvariantCulture);
+            this.MinValue = decimal.Parse(storage.Properties.GetString("minValue"), CultureInfo.InvariantCulture);
             // "initialValue" is optional because ToXml writes it only while a settings list
             // supplies one.
             if (storage.Properties.ContainsKey("initialValue"))
-                this.InitialValue = decimal.Parse(storage.Properties.GetString("initialValue"), (IFormatProvider)CultureInfo.InvariantCulture);
-            this.Value = decimal.Parse(storage.Properties.GetString("value"), (IFormatProvider)CultureInfo.InvariantCulture);
+                this.InitialValue = decimal.Parse(storage.Properties.GetString("initialValue"), CultureInfo.InvariantCulture);
+            this.Value = decimal.Parse(storage.Properties.GetString("value"), CultureInfo.InvariantCulture);
             this.ShowThumbLabel = storage.Properties.GetBoolean("valueLabel", this.ShowThumbLabel);
-            this.Increment = decimal.Parse(storage.Properties.GetString("increment"), (IFormatProvider)CultureInfo.InvariantCulture);
+            this.Increment = decimal.Parse(storage.Properties.GetString("increment"), CultureInfo.InvariantCulture);
 
             this.TickStyle = (TickStyle)Enum.Parse(typeof(TickStyle), storage.Properties.GetString("tickStyle"));
-            this.TickFrequency = decimal.Parse(storage.Properties.GetString("tickFrequency"), (IFormatProvider)CultureInfo.InvariantCulture);
+            this.TickFrequency = decimal.Parse(storage.Properties.GetString("tickFrequency"), CultureInfo.InvariantCulture);
             this.ShowTicksLabels = storage.Properties.GetBoolean("ticksLabels", this.ShowTicksLabels);
 
             // Refreshing older scalefactor settings to the new way
@@ -624,18 +624,18 @@ namespace SliderRegion
                 if (scaleFactor > 1) // If 1, will cause no change to anthing, if < 1 the correction applies positive power, resulting in even higher values - Shortcircuting to save processing.
                 {
                     // Refresh all the decimal values available before defining new precision
-                    this.MaxValue /= (decimal)scaleFactor;
+                    this.MaxValue /= scaleFactor;
                     // TrimEnd removes trailing zeros first, so "5.00" becomes "5." and counts as
                     // zero places.
-                    int lenMax = this.MaxValue.ToString((IFormatProvider)CultureInfo.InvariantCulture).Contains(".") ? this.MaxValue.ToString((IFormatProvider)CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
-                    this.MinValue /= (decimal)scaleFactor;
-                    int lenMin = this.MinValue.ToString((IFormatProvider)CultureInfo.InvariantCulture).Contains(".") ? this.MinValue.ToString((IFormatProvider)CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
-                    this.Value /= (decimal)scaleFactor;
-                    int lenVal = this.Value.ToString((IFormatProvider)CultureInfo.InvariantCulture).Contains(".") ? this.Value.ToString((IFormatProvider)CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
-                    this.Increment /= (decimal)scaleFactor;
-                    int lenInc = this.Increment.ToString((IFormatProvider)CultureInfo.InvariantCulture).Contains(".") ? this.Increment.ToString((IFormatProvider)CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
-                    this.TickFrequency /= (decimal)scaleFactor;
-                    int lenFreq = this.TickFrequency.ToString((IFormatProvider)CultureInfo.InvariantCulture).Contains(".") ? this.TickFrequency.ToString((IFormatProvider)CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
+                    int lenMax = this.MaxValue.ToString(CultureInfo.InvariantCulture).Contains(".") ? this.MaxValue.ToString(CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
+                    this.MinValue /= scaleFactor;
+                    int lenMin = this.MinValue.ToString(CultureInfo.InvariantCulture).Contains(".") ? this.MinValue.ToString(CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
+                    this.Value /= scaleFactor;
+                    int lenVal = this.Value.ToString(CultureInfo.InvariantCulture).Contains(".") ? this.Value.ToString(CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
+                    this.Increment /= scaleFactor;
+                    int lenInc = this.Increment.ToString(CultureInfo.InvariantCulture).Contains(".") ? this.Increment.ToString(CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
+                    this.TickFrequency /= scaleFactor;
+                    int lenFreq = this.TickFrequency.ToString(CultureInfo.InvariantCulture).Contains(".") ? this.TickFrequency.ToString(CultureInfo.InvariantCulture).TrimEnd('0').Split('.')[1].Length : 0;
                     // Modifies decimal places -- it makes the slider appear the exact same as one saved with new versions
                     this.DecimalPlaces = Math.Min(15, Math.Max(0, Math.Max(lenMax, Math.Max(lenMin, Math.Max(lenVal, Math.Max(lenInc, lenFreq))))));
                     // Set the ScaleFactor internal var to hold the SettingsVariable string, after read everthing
@@ -666,20 +666,20 @@ namespace SliderRegion
         {
             storage.Properties.SetString("settings", SettingsVariable);
             storage.Properties.SetString("orientation", this.Orientation.ToString());
-            storage.Properties.SetString("maxValue", this.MaxValue.ToString((IFormatProvider)CultureInfo.InvariantCulture));
-            storage.Properties.SetString("minValue", this.MinValue.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+            storage.Properties.SetString("maxValue", this.MaxValue.ToString(CultureInfo.InvariantCulture));
+            storage.Properties.SetString("minValue", this.MinValue.ToString(CultureInfo.InvariantCulture));
             // The initial value is saved only when a settings list supplied one, matching the
             // optional read in FromXml.
             if (UseInitialValue)
-                storage.Properties.SetString("initialValue", this.InitialValue.ToString((IFormatProvider)CultureInfo.InvariantCulture));
-            storage.Properties.SetString("value", this.Value.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                storage.Properties.SetString("initialValue", this.InitialValue.ToString(CultureInfo.InvariantCulture));
+            storage.Properties.SetString("value", this.Value.ToString(CultureInfo.InvariantCulture));
             storage.Properties.SetBoolean("valueLabel", ShowThumbLabel);
-            storage.Properties.SetString("increment", this.Increment.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+            storage.Properties.SetString("increment", this.Increment.ToString(CultureInfo.InvariantCulture));
             // No scale factor is ever written, so a file converted on load is saved in the newer
             // form.
-            storage.Properties.SetString("decimalPlaces", this.DecimalPlaces.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+            storage.Properties.SetString("decimalPlaces", this.DecimalPlaces.ToString(CultureInfo.InvariantCulture));
             storage.Properties.SetString("tickStyle", this.TickStyle.ToString());
-            storage.Properties.SetString("tickFrequency", this.TickFrequency.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+            storage.Properties.SetString("tickFrequency", this.TickFrequency.ToString(CultureInfo.InvariantCulture));
             storage.Properties.SetBoolean("ticksLabels", this.ShowTicksLabels);
             if (IsLocked)
                 storage.Properties.SetBoolean("locked", IsLocked); // Writes into file only if it's "true".
@@ -691,7 +691,7 @@ namespace SliderRegion
         /// </summary>
         public override SMath.Controls.HistoryStepBase GetHistoryStep()
         {
-            return (SMath.Controls.HistoryStepBase)new SliderHistoryStep(this);
+            return new SliderHistoryStep(this);
         }
 
         /// <summary>
@@ -862,7 +862,7 @@ namespace SliderRegion
                         // The right side is evaluated numerically against the same store; an
                         // evaluation, cast or enum-parse failure is swallowed and leaves the
                         // default result.
-                        TNumber evaluated = SMath.Math.Computation.NumericCalculation(SMath.Manager.Entry.Create((IEnumerable<Term>)sides[1]), store);
+                        TNumber evaluated = SMath.Math.Computation.NumericCalculation(SMath.Manager.Entry.Create(sides[1]), store);
                         switch (settingName)
                         {
                             case "increment":
@@ -888,7 +888,7 @@ namespace SliderRegion
                                 // spaces removed and parsed without regard to case, for example
                                 // "horizontal".
                                 string orientationText = ((TDouble)evaluated.obj).Text.Trim('"').Replace(" ", "");
-                                result = new KeyValuePair<string, object>("orientation", (object)(Orientation)Enum.Parse(typeof(Orientation), orientationText, true));
+                                result = new KeyValuePair<string, object>("orientation", (Orientation)Enum.Parse(typeof(Orientation), orientationText, true));
                                 break;
                             case "scale":
                             case "scalefactor":
@@ -904,7 +904,7 @@ namespace SliderRegion
                                 // Slashes are also removed, so "Top/Left" becomes "TopLeft" and
                                 // parses as TickStyle.TopLeft.
                                 string tickStyleText = ((TDouble)evaluated.obj).Text.Trim('"').Replace(" ", "").Replace("/", "");
-                                result = new KeyValuePair<string, object>("tickstyle", (object)(TickStyle)Enum.Parse(typeof(TickStyle), tickStyleText, true));
+                                result = new KeyValuePair<string, object>("tickstyle", (TickStyle)Enum.Parse(typeof(TickStyle), tickStyleText, true));
                                 break;
                             case "value":
                                 result = new KeyValuePair<string, object>("value", Convert.ToDecimal(evaluated.obj.ToDouble()));
@@ -979,7 +979,7 @@ namespace SliderRegion
                             lockedValue = (decimal)keyValuePair.Value;
                             break;
                         default:
-                            throw new Exception(string.Format("Unable to parse the key: {0}", (object)keyValuePair.Key));
+                            throw new Exception(string.Format("Unable to parse the key: {0}", keyValuePair.Key));
                     }
                 }
                 // Any scale-factor name left from an old file blocks the list until the variable
@@ -992,7 +992,7 @@ namespace SliderRegion
                 // by zero in the snapping below.
                 if (increment < 0.000000000000001m)
                     throw new Exception("Increment value must be greater than or equal to 1e-15");
-                if (tickFrequency < Convert.ToDecimal(0))
+                if (tickFrequency < 0)
                     throw new Exception("Tick frequency cannot be negative");
                 this.Increment = increment;
                 this.MaxValue = maxValue;
@@ -1044,7 +1044,7 @@ namespace SliderRegion
         /// </summary>
         private void UpdateValueLabelText(bool updateWorksheetCanvas = false)
         {
-            ((Control)this._CurrentValueLabel).Text = string.Format("{0:N" + this.DecimalPlaces.ToString() + "}", (object)this.Value);
+            ((Control)this._CurrentValueLabel).Text = string.Format("{0:N" + this.DecimalPlaces.ToString() + "}", this.Value);
             base.canv.CalculateThumbLabelSize(((Control)this._CurrentValueLabel).Text);
 
             // Calls for Worksheet Redesigning (only if requested)
@@ -1202,8 +1202,8 @@ namespace SliderRegion
                 this.lblDescription.Size = new System.Drawing.Size(control.Width / 2 - 3, control.Height);
                 this.lblDescription.Location = new System.Drawing.Point(0, -1);
                 this.UpdateLayout();
-                control.Controls.Add((System.Windows.Forms.Control)this.lblDescription);
-                control.Controls.Add((System.Windows.Forms.Control)this.trkbr);
+                control.Controls.Add(this.lblDescription);
+                control.Controls.Add(this.trkbr);
                 return true;
             }
             showOrdinal = false;
