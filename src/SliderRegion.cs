@@ -37,7 +37,7 @@ namespace SliderRegion
         /// Bit flags for the current interaction; OnPaint treats any non-zero value as an active
         /// thumb, and OnMouseMove drags only while the value is exactly MouseDown.
         /// </summary>
-        public SliderRegion.ControlEvents ControlEvent = SliderRegion.ControlEvents.None;
+        public ControlEvents ControlEvent = ControlEvents.None;
         /// <summary>
         /// Value captured on mouse press; OnMouseUp compares against it so a press and release that
         /// end on the same step causes no evaluation and no history step.
@@ -65,7 +65,7 @@ namespace SliderRegion
         /// </summary>
         private TrackBarEx trkbr = new TrackBarEx();
         private Label lblDescription = new Label();
-        private System.Windows.Forms.ToolTip toolTip = new System.Windows.Forms.ToolTip();
+        private ToolTip toolTip = new ToolTip();
         /// <summary>
         /// Viewer debounce: every trackbar ValueChanged restarts it, so a drag evaluates once, 400
         /// ms after the trackbar stops moving.
@@ -352,7 +352,7 @@ namespace SliderRegion
         /// and applied, sizes are updated, and only then is the variable defined with the possibly
         /// adjusted Value.
         /// </summary>
-        public override void OnEvaluation(SMath.Math.Store store)
+        public override void OnEvaluation(Store store)
         {
             // init values
             UseInitialValue = false;
@@ -388,14 +388,14 @@ namespace SliderRegion
             // nor starts with a digit; any other content gets an Unknown error with no term
             // highlighted.
             if (idxNotFound != -1)
-                this.ShowError(new MathException(SMath.Manager.Errors.SyntaxError), Terms[idxNotFound]);
+                this.ShowError(new MathException(Errors.SyntaxError), Terms[idxNotFound]);
             else if (Terms.Length == 1 && Terms[0].Type == TermType.Operand && (!Terms[0].Text.StartsWith("\"") && !char.IsDigit(Terms[0].Text[0])))
                 store.AddDefinition(Terms[0].Text, new Term[0], Entry.Create(new[]
                 {
                     new Term(((double)Value).ToString("0.###############").Replace(GlobalProfile.DecimalSymbolSystem, GlobalProfile.DecimalSymbolStandard), TermType.Operand, 0)
                 }));
             else
-                this.ShowError(new MathException(SMath.Manager.Errors.Unknown), (Term)null);
+                this.ShowError(new MathException(Errors.Unknown), (Term)null);
             // The base evaluation runs last, after the definition is added to the store or the
             // error is shown.
             base.OnEvaluation(store);
@@ -404,7 +404,7 @@ namespace SliderRegion
         public override void OnPaint(PaintEventOptions e)
         {
             // Both flags must reach the canvas before base.OnPaint draws it.
-            base.canv.ThumbActive = this.ControlEvent != SliderRegion.ControlEvents.None;
+            base.canv.ThumbActive = this.ControlEvent != ControlEvents.None;
             base.canv.IsFocused = this.Focused;
             base.OnPaint(e);
             if (this.Focused && !this._IsViewerApplication)
@@ -412,9 +412,9 @@ namespace SliderRegion
                 // Draws a 6×6 gray marker centred on the bottom edge for horizontal sliders or on
                 // the right edge for vertical ones; for a 200-pixel-wide canvas the marker starts
                 // 98 pixels right of the clip origin.
-                if (this.Orientation == System.Windows.Forms.Orientation.Horizontal)
+                if (this.Orientation == Orientation.Horizontal)
                     e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.LightGray, e.ClipRectangle.X + base.canv.Size.Width / 2 - 2f, e.ClipRectangle.Y + base.canv.Size.Height - 4f, 6f, 6f); // indicador de movimento.
-                else if (this.Orientation == System.Windows.Forms.Orientation.Vertical)
+                else if (this.Orientation == Orientation.Vertical)
                     e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.LightGray, e.ClipRectangle.X + base.canv.Size.Width - 4f, e.ClipRectangle.Y + base.canv.Size.Height / 2 - 2f, 6f, 6f); // indicador de movimento.
             }
             // A black square at the top-right corner marks a region that is excluded from
@@ -448,7 +448,7 @@ namespace SliderRegion
                     // Stored before the value jumps to the pointer, so OnMouseUp can tell whether
                     // anything changed.
                     this._MouseDownValue = this.Value;
-                    this.ControlEvent |= SliderRegion.ControlEvents.MouseDown;
+                    this.ControlEvent |= ControlEvents.MouseDown;
                     // The value moves to the clicked position at once, not only when the pointer
                     // is dragged.
                     base.canv.UpdateValueOnMouseLocation(new Point((int)e.Location.X, (int)e.Location.Y));
@@ -479,11 +479,11 @@ namespace SliderRegion
             base.OnMouseUp(e);
             // Ignores releases that were not preceded by a slider press, such as presses outside
             // the selection area or on a locked slider.
-            if ((this.ControlEvent & SliderRegion.ControlEvents.MouseDown) != SliderRegion.ControlEvents.MouseDown)
+            if ((this.ControlEvent & ControlEvents.MouseDown) != ControlEvents.MouseDown)
                 return;
             // Clears only the MouseDown bit and keeps any wheel bits, whose own timer will clear
             // them.
-            this.ControlEvent &= (SliderRegion.ControlEvents.MouseWheelIncrease | SliderRegion.ControlEvents.MouseWheelDecrease);
+            this.ControlEvent &= (ControlEvents.MouseWheelIncrease | ControlEvents.MouseWheelDecrease);
             if (this._MouseDownValue != this.Value)
                 this.CallEvaluation();
             else
@@ -496,11 +496,11 @@ namespace SliderRegion
         /// </summary>
         public override void OnMouseMove(MouseEventOptions e)
         {
-            if (this.ControlEvent == SliderRegion.ControlEvents.MouseDown)
+            if (this.ControlEvent == ControlEvents.MouseDown)
             {
                 // The coordinate across the track is pinned just inside the active area, so a
                 // pointer that leaves the track sideways still maps to a value along it.
-                if (base.canv.Orientation == System.Windows.Forms.Orientation.Vertical)
+                if (base.canv.Orientation == Orientation.Vertical)
                     base.canv.UpdateValueOnMouseLocation(new Point((int)base.canv.TrackbarActiveArea.Left + 1, (int)e.Location.Y));
                 else
                     base.canv.UpdateValueOnMouseLocation(new Point((int)e.Location.X, (int)base.canv.TrackbarActiveArea.Top + 1));
@@ -578,7 +578,7 @@ namespace SliderRegion
                 // paste.
                 try
                 {
-                    if (SMath.Manager.TermsConverter.ToTerms(text).Length > 1)
+                    if (TermsConverter.ToTerms(text).Length > 1)
                         return false;
                 }
                 catch
@@ -596,7 +596,7 @@ namespace SliderRegion
         {
             // Read the settings var name from new versions
             this.SettingsVariable = storage.Properties.GetString("settings");
-            this.Orientation = (System.Windows.Forms.Orientation)Enum.Parse(typeof(System.Windows.Forms.Orientation), storage.Properties.GetString("orientation"));
+            this.Orientation = (Orientation)Enum.Parse(typeof(Orientation), storage.Properties.GetString("orientation"));
             // A missing "decimalPlaces" keeps the current canvas value.
             this.DecimalPlaces = storage.Properties.GetInt32("decimalPlaces", this.DecimalPlaces);
 
@@ -645,7 +645,7 @@ namespace SliderRegion
             }
 
             // Recalculate the size and the location of the Trackbar
-            base.canv.Size = new System.Drawing.Size(Size.Width - 10, Size.Height - 8);
+            base.canv.Size = new Size(Size.Width - 10, Size.Height - 8);
             // The canvas is made 10 by 8 pixels smaller than the region just before this, then its
             // list of values and its sizes are rebuilt from the limits loaded above.
             base.canv.UpdateValuesList();
@@ -689,7 +689,7 @@ namespace SliderRegion
         /// <summary>
         /// Undo and redo go through a slider-specific history step built from this region.
         /// </summary>
-        public override SMath.Controls.HistoryStepBase GetHistoryStep()
+        public override HistoryStepBase GetHistoryStep()
         {
             return new SliderHistoryStep(this);
         }
@@ -706,21 +706,21 @@ namespace SliderRegion
             }
             else
             {
-                if ((this.ControlEvent & SliderRegion.ControlEvents.MouseDown) == SliderRegion.ControlEvents.MouseDown)
+                if ((this.ControlEvent & ControlEvents.MouseDown) == ControlEvents.MouseDown)
                     return;
                 // Stopping before the change and starting again at the end gives every step the
                 // full 500 ms delay.
                 this._MouseWheelTimer.Stop();
                 if (wheelDelta > 0)
                 {
-                    this.ControlEvent |= SliderRegion.ControlEvents.MouseWheelIncrease;
-                    this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelIncrease);
+                    this.ControlEvent |= ControlEvents.MouseWheelIncrease;
+                    this.ControlEvent &= (ControlEvents.MouseDown | ControlEvents.MouseWheelIncrease);
                     this.Value += this.Increment;
                 }
                 else
                 {
-                    this.ControlEvent |= SliderRegion.ControlEvents.MouseWheelDecrease;
-                    this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelDecrease);
+                    this.ControlEvent |= ControlEvents.MouseWheelDecrease;
+                    this.ControlEvent &= (ControlEvents.MouseDown | ControlEvents.MouseWheelDecrease);
                     // When the value sits at a maximum that is not a multiple of Increment, the
                     // first step down snaps to the multiple below it; with a maximum of 10 and an
                     // increment of 3, 10 % 3 is 1, so the value becomes 9 and not 7.
@@ -746,7 +746,7 @@ namespace SliderRegion
         /// </summary>
         public void ResetButtonAttributes()
         {
-            this.ControlEvent = SliderRegion.ControlEvents.None;
+            this.ControlEvent = ControlEvents.None;
         }
 
         /// <summary>
@@ -755,7 +755,7 @@ namespace SliderRegion
         /// </summary>
         public void CallEvaluation()
         {
-            if (this.Evaluable && SMath.Manager.GlobalProfile.IsAutoReCalc)
+            if (this.Evaluable && GlobalProfile.IsAutoReCalc)
                 this.RequestEvaluation(true);
             else
                 this.Invalidate();
@@ -790,7 +790,7 @@ namespace SliderRegion
             int operatorIndex = this.DigTheBrackets(arg);
             if (arg[operatorIndex].ArgsCount == 2 && arg[operatorIndex].Type == TermType.Operator && arg[operatorIndex].Text == "≡")
             {
-                Term[][] sides = SMath.Manager.Expression.Split(arg, operatorIndex);
+                Term[][] sides = Expression.Split(arg, operatorIndex);
                 Term term = sides[0][sides[0].Length - 1];
                 if (term.ArgsCount == 0 && term.Type == TermType.Operand && (term.Text.StartsWith("\"") && term.Text.EndsWith("\"")))
                     return true;
@@ -802,7 +802,7 @@ namespace SliderRegion
         /// Walks the store from the last definition to the first, so the latest definition of a
         /// name wins and earlier definitions of that name are skipped through visitedNames.
         /// </summary>
-        private void GetPossibleSettingsItems(SMath.Math.Store store)
+        private void GetPossibleSettingsItems(Store store)
         {
             this.AvailableSettingsItems = new SortedDictionary<string, Dictionary<string, object>>();
             List<string> visitedNames = new List<string>();
@@ -813,8 +813,8 @@ namespace SliderRegion
                 if (!(store[storeIndex].Result == (Entry)null) && store[storeIndex].Result.Items.Length != 0 && !visitedNames.Contains(store[storeIndex].Name))
                 {
                     bool isFunction = store[storeIndex].Result.Type == TermType.Function;
-                    bool isMatrix = isFunction && store[storeIndex].Result.Text == SMath.Manager.Functions.Mat;
-                    bool isSystem = isFunction && store[storeIndex].Result.Text == SMath.Manager.Functions.Sys;
+                    bool isMatrix = isFunction && store[storeIndex].Result.Text == Functions.Mat;
+                    bool isSystem = isFunction && store[storeIndex].Result.Text == Functions.Sys;
                     // Only matrix and system results can act as settings lists.
                     if (isMatrix | isSystem)
                     {
@@ -844,13 +844,13 @@ namespace SliderRegion
         /// Parses one quoted-name "≡" expression pair; any failure leaves the default pair with a
         /// null Value, which the caller counts as a rejection.
         /// </summary>
-        private KeyValuePair<string, object> TryParseSettingsPair(Term[] terms, SMath.Math.Store store)
+        private KeyValuePair<string, object> TryParseSettingsPair(Term[] terms, Store store)
         {
             KeyValuePair<string, object> result = new KeyValuePair<string, object>();
             int operatorIndex = this.DigTheBrackets(terms);
             if (terms[operatorIndex].ArgsCount == 2 && terms[operatorIndex].Type == TermType.Operator && terms[operatorIndex].Text == "≡")
             {
-                Term[][] sides = SMath.Manager.Expression.Split(terms, operatorIndex);
+                Term[][] sides = Expression.Split(terms, operatorIndex);
                 int nameIndex = this.DigTheBrackets(sides[0]);
                 if (sides[0][nameIndex].ArgsCount == 0 && sides[0][nameIndex].Type == TermType.Operand && (sides[0][nameIndex].Text.StartsWith("\"") && sides[0][nameIndex].Text.EndsWith("\"")))
                 {
@@ -862,7 +862,7 @@ namespace SliderRegion
                         // The right side is evaluated numerically against the same store; an
                         // evaluation, cast or enum-parse failure is swallowed and leaves the
                         // default result.
-                        TNumber evaluated = SMath.Math.Computation.NumericCalculation(SMath.Manager.Entry.Create(sides[1]), store);
+                        TNumber evaluated = Computation.NumericCalculation(Entry.Create(sides[1]), store);
                         switch (settingName)
                         {
                             case "increment":
@@ -1029,10 +1029,10 @@ namespace SliderRegion
         /// Treats the last term as the root of the expression and steps back over single-argument
         /// bracket terms; for the terms a, b, ≡, bracket it returns the index of ≡.
         /// </summary>
-        private int DigTheBrackets(SMath.Manager.Term[] terms)
+        private int DigTheBrackets(Term[] terms)
         {
             int index = terms.Length - 1;
-            for (; terms[index].ArgsCount == 1 && terms[index].Type == SMath.Manager.TermType.Bracket; --index)
+            for (; terms[index].ArgsCount == 1 && terms[index].Type == TermType.Bracket; --index)
                 ;
             return index;
         }
@@ -1090,7 +1090,7 @@ namespace SliderRegion
             formSettings.Dispose();
             // Whatever the dialog result, the flags are cleared, the label is redrawn and an
             // evaluation is requested so the variable matches the current settings.
-            this.ControlEvent = SliderRegion.ControlEvents.None;
+            this.ControlEvent = ControlEvents.None;
             this.UpdateValueLabelText(); // Update thumblabel with information -- since its change is not anymore triggered by OnMouseMove event
             this.UpdateWorksheetCanvas(); // this calls a redesigning due to label size alteration
             this.CallEvaluation();
@@ -1102,8 +1102,8 @@ namespace SliderRegion
         /// </summary>
         public void UpdateOnMouseWheelStop(object sender, EventArgs e)
         {
-            this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelIncrease);
-            this.ControlEvent &= (SliderRegion.ControlEvents.MouseDown | SliderRegion.ControlEvents.MouseWheelDecrease);
+            this.ControlEvent &= (ControlEvents.MouseDown | ControlEvents.MouseWheelIncrease);
+            this.ControlEvent &= (ControlEvents.MouseDown | ControlEvents.MouseWheelDecrease);
             this._MouseWheelTimer.Stop();
             // The evaluation is wrapped in a history transaction; Parent must already be set when
             // this handler runs.
@@ -1130,12 +1130,12 @@ namespace SliderRegion
         /// Builds the viewer's trackbar and label only for an evaluable region without an error;
         /// otherwise it returns false and turns off ordinal display.
         /// </summary>
-        public bool CreateControlContent(System.Windows.Forms.Control control, ref bool showOrdinal)
+        public bool CreateControlContent(Control control, ref bool showOrdinal)
         {
             this._IsViewerApplication = true;
             if (this.Evaluable && string.IsNullOrEmpty(this.ErrorText))
             {
-                this.trkbr.Location = new System.Drawing.Point(control.Width / 2 - 2, 0);
+                this.trkbr.Location = new Point(control.Width / 2 - 2, 0);
                 this.trkbr.Maximum = 200;
                 this.trkbr.Minimum = 0;
                 // Decimals are mapped onto 0..200; with a minimum of 0, a maximum of 10 and a
@@ -1161,7 +1161,7 @@ namespace SliderRegion
                     if (this.TickStyle == TickStyle.None)
                         trackHeight = trackHeight - 8;
                 }
-                this.trkbr.Size = new System.Drawing.Size(control.Width / 2 + 10, trackHeight);
+                this.trkbr.Size = new Size(control.Width / 2 + 10, trackHeight);
                 // Each call adds another pair of handlers to these shared controls.
                 this.trkbr.ValueChanged += (sender, e) =>
                 {
@@ -1195,12 +1195,12 @@ namespace SliderRegion
                 };
                 // The host control takes the trackbar's height, and the description fills the left
                 // half beside it.
-                control.Size = new System.Drawing.Size(control.Width, this.trkbr.Height);
+                control.Size = new Size(control.Width, this.trkbr.Height);
                 this.lblDescription.AutoEllipsis = true;
-                this.lblDescription.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+                this.lblDescription.TextAlign = ContentAlignment.MiddleLeft;
                 this.lblDescription.Text = this.Terms[0].Text;
-                this.lblDescription.Size = new System.Drawing.Size(control.Width / 2 - 3, control.Height);
-                this.lblDescription.Location = new System.Drawing.Point(0, -1);
+                this.lblDescription.Size = new Size(control.Width / 2 - 3, control.Height);
+                this.lblDescription.Location = new Point(0, -1);
                 this.UpdateLayout();
                 control.Controls.Add(this.lblDescription);
                 control.Controls.Add(this.trkbr);
