@@ -76,15 +76,14 @@ namespace SliderRegion
         internal const int _TickSpace = 10;
         internal const int _MinTrackbarLength = 101;
         /// <summary>
-        /// Equals 2 * _FrameMargin + 2 * _FrameBorder, the space the two frame edges take on each
-        /// axis.
+        /// The space the two frame edges take on each axis.
         /// </summary>
-        internal const int _GlobalFrameSize = 14;
+        internal const int _GlobalFrameSize = 2 * _FrameMargin + 2 * _FrameBorder;
 		/// <summary>
 		/// Space along the track that the track cannot use: 2*6 + 2*1 + 2*7 = 28.
 		/// </summary>
 		internal const int _GlobalEmptyLongitudinal = 2 * _FrameMargin + 2 * _FrameBorder + 2 * _PaddingLongitudinal;
-        internal const int _GlobalEmptyTransversal =  20;
+        internal const int _GlobalEmptyTransversal = 2 * _FrameMargin + 2 * _FrameBorder + 2 * _PaddingTransversal;
 
 		/// <summary>
 		/// Smallest region size for the current settings, computed by UpdateSizes and enforced by
@@ -154,7 +153,7 @@ namespace SliderRegion
 		{
 			DecimalPlaces = 0;
 			Value = decimal.Zero;
-			MaxValue = new decimal(100);
+			MaxValue = 100;
 			MinValue = decimal.Zero;
 			InitialValue = decimal.Zero;
 			Increment = decimal.One;
@@ -229,50 +228,47 @@ namespace SliderRegion
 			ColorBrush borderBrush = new ColorBrush(_FrameColor);
 			// Outer frame inset by _FrameMargin on each side and shifted half a pixel up and left,
 			// like every rectangle in this method.
-			RectangleF externalRect = new RectangleF(e.ClipRectangle.X + _FrameMargin - (float)(0.5), e.ClipRectangle.Y + _FrameMargin - (float)(0.5), InnerBounds.Width - 2 * _FrameMargin, (InnerBounds.Height - 2 * _FrameMargin));
+			RectangleF externalRect = new RectangleF(e.ClipRectangle.X + _FrameMargin - 0.5f, e.ClipRectangle.Y + _FrameMargin - 0.5f, InnerBounds.Width - 2 * _FrameMargin, (InnerBounds.Height - 2 * _FrameMargin));
 			e.Graphics.FillRectangle(borderBrush, externalRect.X, externalRect.Y, externalRect.Width, externalRect.Height);
 
             var  internalBrush = new ColorBrush(_BackgroundColor);
-			{
-            
-                // Inset one pixel further, so the dark rectangle shows as a one-pixel border.
-                var  internalRect = new RectangleF(e.ClipRectangle.X + _FrameMargin + _FrameBorder - (float)(0.5), e.ClipRectangle.Y + _FrameMargin + _FrameBorder - (float)(0.5), InnerBounds.Width - _GlobalFrameSize, (InnerBounds.Height - _GlobalFrameSize));
-                e.Graphics.FillRectangle(internalBrush, internalRect.X, internalRect.Y, internalRect.Width, internalRect.Height);
+            // Inset one pixel further, so the dark rectangle shows as a one-pixel border.
+            var  internalRect = new RectangleF(e.ClipRectangle.X + _FrameMargin + _FrameBorder - 0.5f, e.ClipRectangle.Y + _FrameMargin + _FrameBorder - 0.5f, InnerBounds.Width - _GlobalFrameSize, (InnerBounds.Height - _GlobalFrameSize));
+            e.Graphics.FillRectangle(internalBrush, internalRect.X, internalRect.Y, internalRect.Width, internalRect.Height);
 
-                // An empty or inverted range paints a red block instead of the slider. This also
-                // keeps the paint methods from dividing by a zero MaxValue - MinValue.
-                if (MaxValue <= MinValue) {
-                    var  errorRect = new RectangleF(e.ClipRectangle.X + 2 * _FrameMargin - (float)(0.5), e.ClipRectangle.Y + 2 * _FrameMargin - (float)(0.5), InnerBounds.Width - 4 * _FrameMargin, (InnerBounds.Height - 4 * _FrameMargin));
-                    e.Graphics.FillRectangle(ColorBrushes.Red, errorRect.X, errorRect.Y, errorRect.Width, errorRect.Height);
-                } else if (Orientation == System.Windows.Forms.Orientation.Vertical) {
-				    PaintVerticalSlider(e);
-			    } else {
-				    PaintHorizontalSlider(e);
-			    }
+            // An empty or inverted range paints a red block instead of the slider. This also
+            // keeps the paint methods from dividing by a zero MaxValue - MinValue.
+            if (MaxValue <= MinValue) {
+                var  errorRect = new RectangleF(e.ClipRectangle.X + 2 * _FrameMargin - 0.5f, e.ClipRectangle.Y + 2 * _FrameMargin - 0.5f, InnerBounds.Width - 4 * _FrameMargin, (InnerBounds.Height - 4 * _FrameMargin));
+                e.Graphics.FillRectangle(ColorBrushes.Red, errorRect.X, errorRect.Y, errorRect.Width, errorRect.Height);
+            } else if (Orientation == System.Windows.Forms.Orientation.Vertical) {
+			    PaintVerticalSlider(e);
+		    } else {
+			    PaintHorizontalSlider(e);
+		    }
 
-                if (ShowThumbLabel) {
-                    // The label box is centred horizontally and sits at the bottom inside the
-                    // frame. This is why UpdateSizes reserves its height in the start margin
-                    // (vertical) or the lower band (horizontal).
-                    var xt = e.ClipRectangle.X + (e.ClipRectangle.Width - _ThumbLabelMaxSize.Width) / 2f;
-                    var yt = e.ClipRectangle.Bottom - _PaddingTransversal - _FrameMargin - _FrameBorder - _ThumbLabelMaxSize.Height;
-                    var lRect = new RectangleF(xt - (float)(0.5), yt - (float)(0.5), _ThumbLabelMaxSize.Width, _ThumbLabelMaxSize.Height);
-                    e.Graphics.FillRectangle(ColorBrushes.Black, lRect.X, lRect.Y, lRect.Width, lRect.Height);
-                    // The text is centred with _ThumbLabelSize, so it depends on
-                    // CalculateThumbLabelSize having measured the current text. Example: Value
-                    // 3.14159 with DecimalPlaces 2 formats as "3.14", with the session decimal
-                    // symbol in place of the dot.
-                    e.Graphics.DrawString(Value.ToString("N" + DecimalPlaces.ToString(), LabelNumberFormat), _ThumbLabelFont, ColorBrushes.White, lRect.X + (lRect.Width - _ThumbLabelSize.Width) / 2f, lRect.Y + (lRect.Height - _ThumbLabelSize.Height) / 2f, _LabelFormatCenter);
-                }
+            if (ShowThumbLabel) {
+                // The label box is centred horizontally and sits at the bottom inside the
+                // frame. This is why UpdateSizes reserves its height in the start margin
+                // (vertical) or the lower band (horizontal).
+                var xt = e.ClipRectangle.X + (e.ClipRectangle.Width - _ThumbLabelMaxSize.Width) / 2f;
+                var yt = e.ClipRectangle.Bottom - _PaddingTransversal - _FrameMargin - _FrameBorder - _ThumbLabelMaxSize.Height;
+                var lRect = new RectangleF(xt - 0.5f, yt - 0.5f, _ThumbLabelMaxSize.Width, _ThumbLabelMaxSize.Height);
+                e.Graphics.FillRectangle(ColorBrushes.Black, lRect.X, lRect.Y, lRect.Width, lRect.Height);
+                // The text is centred with _ThumbLabelSize, so it depends on
+                // CalculateThumbLabelSize having measured the current text. Example: Value
+                // 3.14159 with DecimalPlaces 2 formats as "3.14", with the session decimal
+                // symbol in place of the dot.
+                e.Graphics.DrawString(Value.ToString("N" + DecimalPlaces.ToString(), LabelNumberFormat), _ThumbLabelFont, ColorBrushes.White, lRect.X + (lRect.Width - _ThumbLabelSize.Width) / 2f, lRect.Y + (lRect.Height - _ThumbLabelSize.Height) / 2f, _LabelFormatCenter);
+            }
 
-                // The overlay darkens the whole region and centres the lock image on it.
-                if(IsFocused && IsLocked && _LockTimer.Enabled) {
-                    var lockedBrush = new ColorBrush(_LockedColor);
-                    var lockedRect =  new RectangleF((e.ClipRectangle.X), (e.ClipRectangle.Y), InnerBounds.Width, InnerBounds.Height);
-                    e.Graphics.FillRectangle(lockedBrush, lockedRect.X, lockedRect.Y, lockedRect.Width, lockedRect.Height);
-                    e.Graphics.DrawImage(Graphics.Specifics.BitmapFromNativeImage(Resources.locked), e.ClipRectangle.X + (InnerBounds.Width - Resources.locked.Width) / 2, e.ClipRectangle.Y + (InnerBounds.Height - Resources.locked.Height) / 2);
-                }
-			}
+            // The overlay darkens the whole region and centres the lock image on it.
+            if(IsFocused && IsLocked && _LockTimer.Enabled) {
+                var lockedBrush = new ColorBrush(_LockedColor);
+                var lockedRect =  new RectangleF((e.ClipRectangle.X), (e.ClipRectangle.Y), InnerBounds.Width, InnerBounds.Height);
+                e.Graphics.FillRectangle(lockedBrush, lockedRect.X, lockedRect.Y, lockedRect.Width, lockedRect.Height);
+                e.Graphics.DrawImage(Graphics.Specifics.BitmapFromNativeImage(Resources.locked), e.ClipRectangle.X + (InnerBounds.Width - Resources.locked.Width) / 2, e.ClipRectangle.Y + (InnerBounds.Height - Resources.locked.Height) / 2);
+            }
 		}
 		
 		/// <summary>
@@ -284,15 +280,15 @@ namespace SliderRegion
 			var decTrackbarLength = (decimal)(_TrackbarLength);
             // x0 is the first track pixel: clip origin plus active area offset, padding and start
             // margin. The track ends at x1 = x0 + _TrackbarLength.
-            var x0 = e.ClipRectangle.X + (float)TrackbarActiveArea.X + _PaddingLongitudinal + _TrackbarStartMargin;
+            var x0 = e.ClipRectangle.X + TrackbarActiveArea.X + _PaddingLongitudinal + _TrackbarStartMargin;
             var x1 = x0 + _TrackbarLength;
             // y0 is the top of the thumb band, pushed down by the left margin, which on a
             // horizontal slider is the room above for ticks and labels.
-            var y0 = e.ClipRectangle.Y + (float)TrackbarActiveArea.Y + _PaddingTransversal + _TrackbarLeftMargin;
+            var y0 = e.ClipRectangle.Y + TrackbarActiveArea.Y + _PaddingTransversal + _TrackbarLeftMargin;
             var y1 = y0 + 2 * _ThumbMargin + Resources.thumb.Height;
             // The track is extended by slim at both ends, so a thumb at either end still sits over
             // the track.
-            var slim = (int)(Resources.thumb.Width / 2d) - 1;
+            var slim = Resources.thumb.Width / 2 - 1;
 
             // Thumb offset in pixels, from 0 to length - 1, truncated by the cast. Example: length
             // 101, Min 0, Max 100, Value 50 gives 100 * 50 / 100 = 50.
@@ -322,7 +318,7 @@ namespace SliderRegion
 				float line_x;
                 // Ticks sit halfway into the tick space above the thumb band; the two end ticks
                 // are one pixel taller.
-                float line_y0 = y0 - (int)(_TickSpace / 2d) - _FrameBorder;
+                float line_y0 = y0 - _TickSpace / 2 - _FrameBorder;
                 float line_y1 = line_y0 + 2;
 
                 line_x = x0;
@@ -345,14 +341,14 @@ namespace SliderRegion
 
             // The track is 3 pixels thick, centred on the thumb image's height, and spans the
             // track plus slim at each side.
-            var trackRect = new RectangleF(x0 - slim - (float)(0.5), y0 + _ThumbMargin + Resources.thumb.Height / 2 - 1 - (float)(0.5), _TrackbarLength + slim * 2, 3);
+            var trackRect = new RectangleF(x0 - slim - 0.5f, y0 + _ThumbMargin + Resources.thumb.Height / 2 - 1 - 0.5f, _TrackbarLength + slim * 2, 3);
 			e.Graphics.FillRectangle(new ColorBrush(_TrackColor), trackRect.X, trackRect.Y, trackRect.Width, trackRect.Height);
 			// The active part starts at the track's left edge and is cursor pixels wide.
-			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y, (float)(cursor), trackRect.Height);
+			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y, cursor, trackRect.Height);
 
             // trackRect.X + 0.5 equals x0 - slim, and slim + 1 is half the thumb width rounded
             // down. The thumb is therefore centred on x0 + cursor.
-            var thumbPosition = new PointF(trackRect.X + (float)(0.5) + cursor - 1, y0 + _ThumbMargin);
+            var thumbPosition = new PointF(trackRect.X + 0.5f + cursor - 1, y0 + _ThumbMargin);
 			if(ThumbActive) {
 				e.Graphics.DrawImage(Graphics.Specifics.BitmapFromNativeImage(Resources.thumb_active), thumbPosition.X, thumbPosition.Y);
 			} else {
@@ -401,7 +397,7 @@ namespace SliderRegion
 			var y1 = y0 + _TrackbarLength;
             var x0 = e.ClipRectangle.X + (int)TrackbarActiveArea.X + _PaddingTransversal + _TrackbarLeftMargin;
 			var x1 = x0 + 2 * _ThumbMargin + Resources.thumb.Width;
-			var slim = (int)( ( Resources.thumb.Height / 2 ) ) - 1;
+			var slim = Resources.thumb.Height / 2 - 1;
 
 			// Measured down from the top, so MaxValue gives 0 and MinValue gives length - 1.
 			var cursor = (int) ( (decTrackbarLength - decimal.One) * (decimal.One - (Value - MinValue) / (MaxValue - MinValue)) );
@@ -417,7 +413,7 @@ namespace SliderRegion
 					// Each end label is vertically centred on its track end: first at the bottom,
 					// then moved up by length - 1 for the MaxValue label. Its right edge is placed
 					// _TickSpace left of the thumb band.
-					float lineY = y1 - (int)( _TicksLabelsMaxSize.Height / 2 ) - 2;
+					float lineY = y1 - _TicksLabelsMaxSize.Height / 2 - 2;
 					
 					e.Graphics.DrawString(_Values[0], _TicksLabelFont, ColorBrushes.Black, lineX - _TicksLabelStartSize.Width, lineY, _LabelFormatRight);
 					lineY -= _TrackbarLength - 1;
@@ -425,7 +421,7 @@ namespace SliderRegion
 				}
 				
                 var tickPen = new ColorPen(_TickColor, 1);
-				float line_x0 = x0 - (int)( _TickSpace / 2d ) - _FrameBorder;
+				float line_x0 = x0 - _TickSpace / 2 - _FrameBorder;
 				float line_x1 = line_x0 + 2;
 				float line_y;
 
@@ -446,13 +442,13 @@ namespace SliderRegion
 			}
 
             // The vertical track is 3 pixels wide and centred on the thumb image's width.
-            var trackRect = new RectangleF(x0 + _ThumbMargin + (Resources.thumb.Width / 2) - 1 - (float)(0.5), y0 - slim - (float)(0.5), 3, _TrackbarLength + slim * 2);
+            var trackRect = new RectangleF(x0 + _ThumbMargin + (Resources.thumb.Width / 2) - 1 - 0.5f, y0 - slim - 0.5f, 3, _TrackbarLength + slim * 2);
 			e.Graphics.FillRectangle(new ColorBrush(_TrackColor), trackRect.X, trackRect.Y, trackRect.Width, trackRect.Height);
 			// The active part fills from the thumb down to the bottom of the track, the MinValue end.
 			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y + cursor, trackRect.Width, trackRect.Height - cursor);
 
             // Same centring as the horizontal thumb, along y: the thumb is centred on y0 + cursor.
-            var thumbPosition = new PointF((float)(x0 + _ThumbMargin), trackRect.Y + (float)(0.5) + cursor - 1);
+            var thumbPosition = new PointF(x0 + _ThumbMargin, trackRect.Y + 0.5f + cursor - 1);
 			if(ThumbActive) {
 				e.Graphics.DrawImage(Graphics.Specifics.BitmapFromNativeImage(Resources.thumb_active), thumbPosition.X, thumbPosition.Y);
 			} else {
@@ -483,7 +479,7 @@ namespace SliderRegion
                 {
                     // Right-hand labels are left-aligned, _TickSpace past the thumb band.
                     var lx = x1 + _TickSpace;
-                    var ly = y1 - (int)( _TicksLabelsMaxSize.Height / 2 ) - 2;
+                    var ly = y1 - _TicksLabelsMaxSize.Height / 2 - 2;
                     e.Graphics.DrawString(_Values[0], _TicksLabelFont, ColorBrushes.Black, lx, ly, _LabelFormatLeft);
                     ly -= _TrackbarLength - 1;
                     e.Graphics.DrawString(_Values[_Values.Length - 1], _TicksLabelFont, ColorBrushes.Black, lx, ly, _LabelFormatLeft);
@@ -515,7 +511,7 @@ namespace SliderRegion
 				size = w;
 			}
 
-			TrackbarActiveArea = new RectangleF( TrackbarActiveArea.Location, new SizeF( (float)(w - _GlobalFrameSize), (float)(h - _GlobalFrameSize) ) );
+			TrackbarActiveArea = new RectangleF( TrackbarActiveArea.Location, new SizeF(w - _GlobalFrameSize, h - _GlobalFrameSize) );
 			// At minimum width, _MinWidth = start + 101 + end + 28, so this yields exactly
 			// _MinTrackbarLength, 101.
 			_TrackbarLength = size - _GlobalEmptyLongitudinal - _TrackbarStartMargin - _TrackbarEndMargin;
@@ -536,7 +532,7 @@ namespace SliderRegion
 		public void UpdateValueOnMouseLocation(Point MouseLocation)
 		{
 			if ( TrackbarActiveArea.Contains(MouseLocation) ) {
-				decimal value = new decimal();
+				decimal value = 0;
 				bool isChanged = false;
 
 				if( Orientation == System.Windows.Forms.Orientation.Vertical ) {
@@ -553,7 +549,7 @@ namespace SliderRegion
 				    {
 					    // Measured up from the bottom edge of the area, because MinValue is at the
 					    // bottom.
-					    value = MinValue + (MaxValue - MinValue) * ((decimal)TrackbarActiveArea.Bottom - (decimal)MouseLocation.Y - _PaddingLongitudinal - _TrackbarStartMargin + 1) / _TrackbarLength;
+					    value = MinValue + (MaxValue - MinValue) * ((decimal)TrackbarActiveArea.Bottom - MouseLocation.Y - _PaddingLongitudinal - _TrackbarStartMargin + 1) / _TrackbarLength;
 					    isChanged = true;
 				    }
                 } else {
@@ -565,7 +561,7 @@ namespace SliderRegion
 					    // Example: Min 0, Max 100, length 101, and a point 51 pixels past Left +
 					    // padding + start margin. This gives 100 * 50 / 101 ≈ 49.5, which then
 					    // snaps to 50.
-					    value = MinValue + (MaxValue - MinValue) * ((decimal)MouseLocation.X - (decimal)TrackbarActiveArea.Left - _PaddingLongitudinal - _TrackbarStartMargin - 1) / _TrackbarLength;
+					    value = MinValue + (MaxValue - MinValue) * (MouseLocation.X - (decimal)TrackbarActiveArea.Left - _PaddingLongitudinal - _TrackbarStartMargin - 1) / _TrackbarLength;
 					    isChanged = true;
 				    }
 			    }
@@ -758,8 +754,8 @@ namespace SliderRegion
 		/// </summary>
 		internal void CalculateTicksLabelsSize()
 		{
-            var maxWidth = (float)(0);
-            var maxHeight = (float)(0);
+            var maxWidth = 0f;
+            var maxHeight = 0f;
             
 			using (var graphics = Graphics.Specifics.GraphicsFromBitmap(Graphics.Specifics.CreateBitmap(1, 1)))
 			{
