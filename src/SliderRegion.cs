@@ -61,16 +61,16 @@ namespace SliderRegion
         private ErrorControl _CurrentValueLabel = new ErrorControl();
         /// <summary>
         /// Used only in viewer mode; its 0..200 integer range is mapped back to decimals in the
-        /// trkbrTimer handler.
+        /// trackBarTimer handler.
         /// </summary>
-        private TrackBarEx trkbr = new TrackBarEx();
+        private TrackBarEx trackBar = new TrackBarEx();
         private Label lblDescription = new Label();
         private ToolTip toolTip = new ToolTip();
         /// <summary>
         /// Viewer debounce: every trackbar ValueChanged restarts it, so a drag evaluates once, 400
         /// ms after the trackbar stops moving.
         /// </summary>
-        private System.Windows.Forms.Timer trkbrTimer = new System.Windows.Forms.Timer()
+        private System.Windows.Forms.Timer trackBarTimer = new System.Windows.Forms.Timer()
         {
             Interval = 400 // time in milliseconds
         };
@@ -78,7 +78,7 @@ namespace SliderRegion
         /// Enabled by a press on the canvas and disabled by its own Tick after the system's
         /// double-click time, so a second press while it runs is a double-click.
         /// </summary>
-        private System.Windows.Forms.Timer dblclick = new System.Windows.Forms.Timer()
+        private System.Windows.Forms.Timer doubleClickTimer = new System.Windows.Forms.Timer()
         {
             Interval = SystemInformation.DoubleClickTime
         };
@@ -328,7 +328,7 @@ namespace SliderRegion
             this.UpdateValueLabelText(false);
             // Wheel and key steps end here once the timer expires without another step.
             this._MouseWheelTimer.Tick += this.UpdateOnMouseWheelStop;
-            this.dblclick.Tick += (sender, e) => this.dblclick.Enabled = false;
+            this.doubleClickTimer.Tick += (sender, e) => this.doubleClickTimer.Enabled = false;
             // Losing focus redraws the worksheet so that the value label painted outside the
             // slider disappears.
             this.FocusChanged += e =>
@@ -459,13 +459,13 @@ namespace SliderRegion
                 Rectangle rectangle = new Rectangle(new Point(1, 1), ((RegionBase)base.canv).Size);
                 if (!this._IsViewerApplication && this.Parent.Status != DocumentStatus.Presentation && rectangle.Contains(new Point((int)e.Location.X, (int)e.Location.Y)))
                 {
-                    // The first press enables dblclick; a press arriving while it is still enabled
-                    // disables it and opens the settings dialog.
-                    if (!this.dblclick.Enabled)
-                        this.dblclick.Enabled = true;
+                    // The first press enables doubleClickTimer; a press arriving while it is still
+                    // enabled disables it and opens the settings dialog.
+                    if (!this.doubleClickTimer.Enabled)
+                        this.doubleClickTimer.Enabled = true;
                     else
                     {
-                        this.dblclick.Enabled = false;
+                        this.doubleClickTimer.Enabled = false;
                         this.SettingsDialog();
                     }
                 }
@@ -1135,24 +1135,24 @@ namespace SliderRegion
             this._IsViewerApplication = true;
             if (this.Evaluable && string.IsNullOrEmpty(this.ErrorText))
             {
-                this.trkbr.Location = new Point(control.Width / 2 - 2, 0);
-                this.trkbr.Maximum = 200;
-                this.trkbr.Minimum = 0;
+                this.trackBar.Location = new Point(control.Width / 2 - 2, 0);
+                this.trackBar.Maximum = 200;
+                this.trackBar.Minimum = 0;
                 // Decimals are mapped onto 0..200; with a minimum of 0, a maximum of 10 and a
                 // value of 2.5, the trackbar position is 50.
-                this.trkbr.Value = (int)Math.Round((Value - MinValue) / (MaxValue - MinValue) * 200);
+                this.trackBar.Value = (int)Math.Round((Value - MinValue) / (MaxValue - MinValue) * 200);
                 // An increment of 0.5 over a range of 10 gives a trackbar step of 10; steps and
                 // tick spacing are at least 1 even for very fine increments.
-                this.trkbr.Increment = Math.Max(1, (int)Math.Round(Increment / (MaxValue - MinValue) * 200));
+                this.trackBar.Increment = Math.Max(1, (int)Math.Round(Increment / (MaxValue - MinValue) * 200));
                 // Small and large changes are zero, so only the Increment of TrackBarEx moves the
                 // thumb.
-                this.trkbr.SmallChange = 0;
-                this.trkbr.LargeChange = 0;
-                this.trkbr.TickStyle = this.TickStyle;
+                this.trackBar.SmallChange = 0;
+                this.trackBar.LargeChange = 0;
+                this.trackBar.TickStyle = this.TickStyle;
                 decimal tickSpan = TickFrequency == 0 ? Increment : TickFrequency;
-                this.trkbr.TickFrequency = Math.Max(1, (int)Math.Round(tickSpan / (MaxValue - MinValue) * 200));
-                this.trkbr.AutoSize = false;
-                int trackHeight = this.trkbr.Height;
+                this.trackBar.TickFrequency = Math.Max(1, (int)Math.Round(tickSpan / (MaxValue - MinValue) * 200));
+                this.trackBar.AutoSize = false;
+                int trackHeight = this.trackBar.Height;
                 // The fixed height shrinks by 8 for each side without ticks: by 8 for one-sided
                 // ticks and by 16 for none.
                 if (this.TickStyle != TickStyle.Both)
@@ -1161,20 +1161,20 @@ namespace SliderRegion
                     if (this.TickStyle == TickStyle.None)
                         trackHeight = trackHeight - 8;
                 }
-                this.trkbr.Size = new Size(control.Width / 2 + 10, trackHeight);
+                this.trackBar.Size = new Size(control.Width / 2 + 10, trackHeight);
                 // Each call adds another pair of handlers to these shared controls.
-                this.trkbr.ValueChanged += (sender, e) =>
+                this.trackBar.ValueChanged += (sender, e) =>
                 {
-                    this.trkbrTimer.Stop();
-                    this.trkbrTimer.Start();
+                    this.trackBarTimer.Stop();
+                    this.trackBarTimer.Start();
                 };
-                this.trkbrTimer.Tick += (sender, e) =>
+                this.trackBarTimer.Tick += (sender, e) =>
                 {
-                    this.trkbrTimer.Stop();
+                    this.trackBarTimer.Stop();
                     // The top position maps straight to MaxValue, because snapping could fall
                     // short of it; with a range of 0 to 10 and an increment of 3, position 200
                     // would snap to 9.
-                    if (this.trkbr.Value == 200)
+                    if (this.trackBar.Value == 200)
                     {
                         this.Value = this.MaxValue;
                     }
@@ -1183,19 +1183,19 @@ namespace SliderRegion
                         // Converts the position back and snaps it to the increment grid from
                         // MinValue; position 50 with a range of 10 and an increment of 0.5 gives
                         // 2.5 / 0.5 = 5 steps, so the value is 2.5.
-                        var desireValue = MinValue + Math.Round(trkbr.Value * (MaxValue - MinValue) / 200 / Increment) * Increment;
-                        this.Value = Math.Max(this.MinValue, Math.Min(desireValue, this.MaxValue));
+                        var desiredValue = MinValue + Math.Round(trackBar.Value * (MaxValue - MinValue) / 200 / Increment) * Increment;
+                        this.Value = Math.Max(this.MinValue, Math.Min(desiredValue, this.MaxValue));
                     }
 
                     // The tooltip shows the snapped decimal, not the raw trackbar position.
-                    toolTip.SetToolTip(trkbr, string.Format("{0}", Value));
+                    toolTip.SetToolTip(trackBar, string.Format("{0}", Value));
 
                     using (this.Parent.History.CreateTransaction(false))
                         this.RequestEvaluation(true);
                 };
                 // The host control takes the trackbar's height, and the description fills the left
                 // half beside it.
-                control.Size = new Size(control.Width, this.trkbr.Height);
+                control.Size = new Size(control.Width, this.trackBar.Height);
                 this.lblDescription.AutoEllipsis = true;
                 this.lblDescription.TextAlign = ContentAlignment.MiddleLeft;
                 this.lblDescription.Text = this.Terms[0].Text;
@@ -1203,7 +1203,7 @@ namespace SliderRegion
                 this.lblDescription.Location = new Point(0, -1);
                 this.UpdateLayout();
                 control.Controls.Add(this.lblDescription);
-                control.Controls.Add(this.trkbr);
+                control.Controls.Add(this.trackBar);
                 return true;
             }
             showOrdinal = false;
