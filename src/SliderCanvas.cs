@@ -286,20 +286,20 @@ namespace SliderRegion
             // horizontal slider is the room above for ticks and labels.
             var y0 = e.ClipRectangle.Y + TrackbarActiveArea.Y + _PaddingTransversal + _TrackbarLeftMargin;
             var y1 = y0 + 2 * _ThumbMargin + Resources.thumb.Height;
-            // The track is extended by slim at both ends, so a thumb at either end still sits over
-            // the track.
-            var slim = Resources.thumb.Width / 2 - 1;
+            // The track is extended by overhang at both ends, so a thumb at either end still sits
+            // over the track.
+            var overhang = Resources.thumb.Width / 2 - 1;
 
             // Thumb offset in pixels, from 0 to length - 1, truncated by the cast. Example: length
             // 101, Min 0, Max 100, Value 50 gives 100 * 50 / 100 = 50.
             var cursor = (int)((decTrackbarLength - decimal.One) * (Value - MinValue) / (MaxValue - MinValue));
 
-            var tf = (TickFrequency > decimal.Zero) ? TickFrequency : Increment;
+            var tickStep = (TickFrequency > decimal.Zero) ? TickFrequency : Increment;
 			// If one tick step would span less than a pixel, ticks are spaced one pixel apart
-			// instead. Example: length 101, range 1000, step 1 gives 0.101, so tf becomes 1000 /
-			// 101 ≈ 9.9.
-			if(decTrackbarLength * tf / (MaxValue - MinValue) < decimal.One) {
-				tf = (MaxValue - MinValue) / decTrackbarLength;
+			// instead. Example: length 101, range 1000, step 1 gives 0.101, so tickStep becomes
+			// 1000 / 101 ≈ 9.9.
+			if(decTrackbarLength * tickStep / (MaxValue - MinValue) < decimal.One) {
+				tickStep = (MaxValue - MinValue) / decTrackbarLength;
 			}
 
 			if( TickStyle == System.Windows.Forms.TickStyle.TopLeft || TickStyle == System.Windows.Forms.TickStyle.Both ) {
@@ -327,12 +327,12 @@ namespace SliderRegion
 				// Interior ticks run from one step above MinValue to just below MaxValue, and the
 				// ends are drawn separately so both are always marked. Positions use the cursor
 				// formula, so ticks line up with the thumb.
-				decimal intLine = MinValue + tf;
-				while(intLine < MaxValue) {
-					line_x = x0 + (int)((decTrackbarLength - decimal.One) * (intLine - MinValue) / (MaxValue - MinValue));
+				decimal tickValue = MinValue + tickStep;
+				while(tickValue < MaxValue) {
+					line_x = x0 + (int)((decTrackbarLength - decimal.One) * (tickValue - MinValue) / (MaxValue - MinValue));
 					e.Graphics.DrawLine(tickPen, line_x, line_y0, line_x, line_y1);
 
-					intLine += tf;
+					tickValue += tickStep;
 				}
 
                 line_x = x1 - 1;
@@ -340,14 +340,14 @@ namespace SliderRegion
 			}
 
             // The track is 3 pixels thick, centred on the thumb image's height, and spans the
-            // track plus slim at each side.
-            var trackRect = new RectangleF(x0 - slim - 0.5f, y0 + _ThumbMargin + Resources.thumb.Height / 2 - 1 - 0.5f, _TrackbarLength + slim * 2, 3);
+            // track plus overhang at each side.
+            var trackRect = new RectangleF(x0 - overhang - 0.5f, y0 + _ThumbMargin + Resources.thumb.Height / 2 - 1 - 0.5f, _TrackbarLength + overhang * 2, 3);
 			e.Graphics.FillRectangle(new ColorBrush(_TrackColor), trackRect.X, trackRect.Y, trackRect.Width, trackRect.Height);
 			// The active part starts at the track's left edge and is cursor pixels wide.
 			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y, cursor, trackRect.Height);
 
-            // trackRect.X + 0.5 equals x0 - slim, and slim + 1 is half the thumb width rounded
-            // down. The thumb is therefore centred on x0 + cursor.
+            // trackRect.X + 0.5 equals x0 - overhang, and overhang + 1 is half the thumb width
+            // rounded down. The thumb is therefore centred on x0 + cursor.
             var thumbPosition = new PointF(trackRect.X + 0.5f + cursor - 1, y0 + _ThumbMargin);
 			if(ThumbActive) {
 				e.Graphics.DrawImage(Graphics.Specifics.BitmapFromNativeImage(Resources.thumb_active), thumbPosition.X, thumbPosition.Y);
@@ -363,11 +363,11 @@ namespace SliderRegion
                 var lineY1 = lineY0 + 2;
 
                 e.Graphics.DrawLine(tickPen, lineX, lineY0, lineX, lineY1 + 1);
-			    decimal intLine = MinValue + tf;
-			    while(intLine < MaxValue) {
-				    lineX = x0 + (int)((decTrackbarLength - decimal.One) * (intLine - MinValue) / (MaxValue - MinValue));
+			    decimal tickValue = MinValue + tickStep;
+			    while(tickValue < MaxValue) {
+				    lineX = x0 + (int)((decTrackbarLength - decimal.One) * (tickValue - MinValue) / (MaxValue - MinValue));
 				    e.Graphics.DrawLine(tickPen, lineX, lineY0, lineX, lineY1);
-				    intLine += tf;
+				    tickValue += tickStep;
 			    }
                 lineX = x1 - 1;
                 e.Graphics.DrawLine(tickPen, lineX, lineY0, lineX, lineY1 + 1);
@@ -397,14 +397,14 @@ namespace SliderRegion
 			var y1 = y0 + _TrackbarLength;
             var x0 = e.ClipRectangle.X + (int)TrackbarActiveArea.X + _PaddingTransversal + _TrackbarLeftMargin;
 			var x1 = x0 + 2 * _ThumbMargin + Resources.thumb.Width;
-			var slim = Resources.thumb.Height / 2 - 1;
+			var overhang = Resources.thumb.Height / 2 - 1;
 
 			// Measured down from the top, so MaxValue gives 0 and MinValue gives length - 1.
 			var cursor = (int) ( (decTrackbarLength - decimal.One) * (decimal.One - (Value - MinValue) / (MaxValue - MinValue)) );
 
-			var tf = ( TickFrequency > decimal.Zero ) ? TickFrequency : Increment;
-			if(decTrackbarLength * tf / (MaxValue - MinValue) < decimal.One) {
-				tf = (MaxValue - MinValue) / decTrackbarLength;
+			var tickStep = ( TickFrequency > decimal.Zero ) ? TickFrequency : Increment;
+			if(decTrackbarLength * tickStep / (MaxValue - MinValue) < decimal.One) {
+				tickStep = (MaxValue - MinValue) / decTrackbarLength;
 			}
 
 			if( TickStyle == System.Windows.Forms.TickStyle.TopLeft || TickStyle == System.Windows.Forms.TickStyle.Both ) {
@@ -428,13 +428,13 @@ namespace SliderRegion
 				line_y = y1 - 1;
 				e.Graphics.DrawLine(tickPen, line_x0 - 1, line_y, line_x1, line_y);
 
-				decimal intLine = MinValue + tf;
-				while(intLine < MaxValue) {
+				decimal tickValue = MinValue + tickStep;
+				while(tickValue < MaxValue) {
 					// Interior ticks are measured up from the bottom track pixel y1 - 1.
-					line_y = y1 - 1 - (int)( (decTrackbarLength - decimal.One) * (intLine - MinValue) / (MaxValue - MinValue) );
+					line_y = y1 - 1 - (int)( (decTrackbarLength - decimal.One) * (tickValue - MinValue) / (MaxValue - MinValue) );
 					e.Graphics.DrawLine(tickPen, line_x0, line_y, line_x1, line_y);
 
-					intLine += tf;
+					tickValue += tickStep;
 				}
 
 				line_y = y0;
@@ -442,7 +442,7 @@ namespace SliderRegion
 			}
 
             // The vertical track is 3 pixels wide and centred on the thumb image's width.
-            var trackRect = new RectangleF(x0 + _ThumbMargin + (Resources.thumb.Width / 2) - 1 - 0.5f, y0 - slim - 0.5f, 3, _TrackbarLength + slim * 2);
+            var trackRect = new RectangleF(x0 + _ThumbMargin + (Resources.thumb.Width / 2) - 1 - 0.5f, y0 - overhang - 0.5f, 3, _TrackbarLength + overhang * 2);
 			e.Graphics.FillRectangle(new ColorBrush(_TrackColor), trackRect.X, trackRect.Y, trackRect.Width, trackRect.Height);
 			// The active part fills from the thumb down to the bottom of the track, the MinValue end.
 			e.Graphics.FillRectangle(new ColorBrush(_ActiveTrackColor), trackRect.X, trackRect.Y + cursor, trackRect.Width, trackRect.Height - cursor);
@@ -464,12 +464,12 @@ namespace SliderRegion
 
 				line_y = y1 - 1;
 				e.Graphics.DrawLine(tickPen, line_x0, line_y, line_x1 + 1, line_y);
-				decimal intLine = MinValue + tf;
-				while(intLine < MaxValue) {
-					line_y = y1 - 1 - (int)( (decTrackbarLength - decimal.One) * (intLine - MinValue) / (MaxValue - MinValue) );
+				decimal tickValue = MinValue + tickStep;
+				while(tickValue < MaxValue) {
+					line_y = y1 - 1 - (int)( (decTrackbarLength - decimal.One) * (tickValue - MinValue) / (MaxValue - MinValue) );
 					e.Graphics.DrawLine(tickPen, line_x0, line_y, line_x1, line_y);
 
-					intLine += tf;
+					tickValue += tickStep;
 				}
 
 				line_y = y0;
@@ -597,7 +597,7 @@ namespace SliderRegion
 		/// stored but the region keeps its size.
 		/// </summary>
 		public void UpdateSizes(bool resize = true) {
-			int strtMargin = 0;
+			int startMargin = 0;
 			int endMargin = 0;
 			int leftMargin = 0;
 			int rightMargin = 0;
@@ -633,7 +633,7 @@ namespace SliderRegion
 				}
 				// Both ends get the same margin; the thumb label below then adds its height to the
 				// start (bottom) margin.
-				strtMargin = endMargin;
+				startMargin = endMargin;
 
 				if(ShowThumbLabel) {
 					CalculateThumbLabelMaxSize();
@@ -642,11 +642,11 @@ namespace SliderRegion
 					var hmargins = Math.Max(0, Math.Round((_ThumbLabelMaxSize.Width - (2 * _ThumbMargin + Resources.thumb.Width))/2.0));
 					leftMargin = (int)Math.Max(leftMargin, hmargins);
 					rightMargin = (int)Math.Max(rightMargin, hmargins);
-					strtMargin += _ThumbLabelMaxSize.Height;
+					startMargin += _ThumbLabelMaxSize.Height;
 				}
 
 				_MinWidth = leftMargin + 2*_ThumbMargin + Resources.thumb.Width + rightMargin + _GlobalEmptyTransversal;
-				_MinHeight = strtMargin + _MinTrackbarLength + endMargin + _GlobalEmptyLongitudinal;
+				_MinHeight = startMargin + _MinTrackbarLength + endMargin + _GlobalEmptyLongitudinal;
 			} else {
 
 				if(ShowThumbLabel) {
@@ -672,15 +672,15 @@ namespace SliderRegion
 					endMargin = _ThumbMargin + Resources.thumb.Width / 2;
 				}
 
-				strtMargin = endMargin;
+				startMargin = endMargin;
 
 				// The minimum width includes a 101-pixel track, which Resize turns back into
 				// _TrackbarLength.
-				_MinWidth = strtMargin + _MinTrackbarLength + endMargin + _GlobalEmptyLongitudinal;
+				_MinWidth = startMargin + _MinTrackbarLength + endMargin + _GlobalEmptyLongitudinal;
 				_MinHeight = leftMargin + 2*_ThumbMargin + Resources.thumb.Height + rightMargin + _GlobalEmptyTransversal;
 			}
 
-			_TrackbarStartMargin = strtMargin;
+			_TrackbarStartMargin = startMargin;
 			_TrackbarEndMargin = endMargin;
 			_TrackbarLeftMargin = leftMargin;
 			_TrackbarRightMargin = rightMargin;
