@@ -17,7 +17,7 @@ namespace SliderRegion
         System.Drawing.Size CanvSize;
 
         System.Windows.Forms.Orientation Orientation;
-        bool IsLocked, ShowThumbValue, ShowTickValues;
+        bool IsLocked, ShowThumbLabel, ShowTicksLabels;
 
         /// <summary>
         /// Captures a snapshot of the slider's settings at construction, so later edits to the
@@ -35,8 +35,8 @@ namespace SliderRegion
 
             Orientation = region.Orientation;
             IsLocked = region.IsLocked;
-            ShowThumbValue = region.ShowThumbLabel;
-            ShowTickValues = region.ShowTicksLabels;
+            ShowThumbLabel = region.ShowThumbLabel;
+            ShowTicksLabels = region.ShowTicksLabels;
         }
 
         /// <summary>
@@ -52,8 +52,8 @@ namespace SliderRegion
             reg.TickStyle = TickStyle; reg.TickFrequency = TickFrequency;
             reg.Orientation = Orientation;
             reg.IsLocked = IsLocked;
-            reg.ShowThumbLabel = ShowThumbValue;
-            reg.ShowTicksLabels = ShowTickValues;
+            reg.ShowThumbLabel = ShowThumbLabel;
+            reg.ShowTicksLabels = ShowTicksLabels;
             reg.GetCanvas().Size = CanvSize;
             // The canvas' list of labels must follow the restored range and step.
             reg.GetCanvas().UpdateValuesList();
@@ -92,8 +92,8 @@ namespace SliderRegion
                 h.CanvSize != CanvSize ||
                 h.Orientation != Orientation ||
                 h.IsLocked != IsLocked ||
-                h.ShowThumbValue != ShowThumbValue ||
-                ShowTickValues != h.ShowTickValues)
+                h.ShowThumbLabel != ShowThumbLabel ||
+                ShowTicksLabels != h.ShowTicksLabels)
 
                 return false;
 
