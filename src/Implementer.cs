@@ -20,9 +20,7 @@ namespace SliderRegion
 		{
             MenuButton button = new MenuButton("Controls");
 
-            MenuButton newButton;
-
-            newButton = new MenuButton("Slider", AddRegion);
+            MenuButton newButton = new MenuButton("Slider", AddRegion);
 			newButton.Behavior = MenuButtonBehavior.NotSaved;
             newButton.Icon = Graphics.Specifics.BitmapFromNativeImage(Resources.menu);
             button.AppendChild(newButton);

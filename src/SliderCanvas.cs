@@ -204,7 +204,7 @@ namespace SliderRegion
 		{
 			// Stopping the timer is what ends the overlay: the repaint that follows sees
 			// _LockTimer disabled.
-			_LockTimer.Tick += (e, n) => {
+			_LockTimer.Tick += (sender, e) => {
 				_LockTimer.Stop();
 				Invalidate();
 			};

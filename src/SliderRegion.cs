@@ -338,7 +338,7 @@ namespace SliderRegion
             };
             // When an error appears while the value label is showing, the label is hidden and the
             // worksheet redrawn so it does not overlap the error.
-            this.ErrorOccured += (e, n, o, p) =>
+            this.ErrorOccured += (region, exception, term, message) =>
             {
                 if (!this.Focused || !((Control)this._CurrentValueLabel).Visible)
                     return;
@@ -816,7 +816,7 @@ namespace SliderRegion
                     bool isMatrix = isFunction && store[storeIndex].Result.Text == Functions.Mat;
                     bool isSystem = isFunction && store[storeIndex].Result.Text == Functions.Sys;
                     // Only matrix and system results can act as settings lists.
-                    if (isMatrix | isSystem)
+                    if (isMatrix || isSystem)
                     {
                         Dictionary<string, object> dictionary = new Dictionary<string, object>();
                         // The last two arguments are not treated as settings; a list of three
@@ -944,9 +944,7 @@ namespace SliderRegion
                 decimal lockedValue = 0;
                 foreach (KeyValuePair<string, object> keyValuePair in this.AvailableSettingsItems[varName])
                 {
-                    string key;
-                    key = keyValuePair.Key;
-                    switch (key)
+                    switch (keyValuePair.Key)
                     {
                         case "increment":
                             increment = (decimal)keyValuePair.Value;
@@ -1005,8 +1003,7 @@ namespace SliderRegion
                 // rounds to 3 and the value becomes 1.5.
                 if (this.IsLocked)
                     this.Value = this.MinValue + Math.Round((lockedValue - this.MinValue) / this.Increment, 0) * this.Increment;
-                else
-                    if (this.UseInitialValue && initialValue != this.InitialValue)
+                else if (this.UseInitialValue && initialValue != this.InitialValue)
                 {
                     this.InitialValue = initialValue;
                     this.Value = this.MinValue + Math.Round((initialValue - this.MinValue) / this.Increment, 0) * this.Increment;
