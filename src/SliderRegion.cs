@@ -340,9 +340,9 @@ namespace SliderRegion
             // worksheet redrawn so it does not overlap the error.
             this.ErrorOccured += (region, exception, term, message) =>
             {
-                if (!this.Focused || !((Control)this._CurrentValueLabel).Visible)
+                if (!this.Focused || !this._CurrentValueLabel.Visible)
                     return;
-                ((Control)this._CurrentValueLabel).Visible = false;
+                this._CurrentValueLabel.Visible = false;
                 this.UpdateWorksheetCanvas();
             };
         }
@@ -395,7 +395,7 @@ namespace SliderRegion
                     new Term(((double)Value).ToString("0.###############").Replace(GlobalProfile.DecimalSymbolSystem, GlobalProfile.DecimalSymbolStandard), TermType.Operand, 0)
                 }));
             else
-                this.ShowError(new MathException(Errors.Unknown), (Term)null);
+                this.ShowError(new MathException(Errors.Unknown), null);
             // The base evaluation runs last, after the definition is added to the store or the
             // error is shown.
             base.OnEvaluation(store);
@@ -423,14 +423,14 @@ namespace SliderRegion
                 e.Graphics.FillRectangle(SMath.Drawing.ColorBrushes.Black, e.ClipRectangle.Right - 4f, e.ClipRectangle.Y - 2f, 6f, 6f);
             // The value label is drawn only when the region is focused, the thumb label is off,
             // there is no error (ErrorId of -1) and the text is not empty.
-            if (!this.Focused || this.ShowThumbLabel || (this.ErrorId != -1 || string.IsNullOrEmpty(((Control)this._CurrentValueLabel).Text)))
+            if (!this.Focused || this.ShowThumbLabel || (this.ErrorId != -1 || string.IsNullOrEmpty(this._CurrentValueLabel.Text)))
                 return;
-            ((Control)this._CurrentValueLabel).Visible = true;
+            this._CurrentValueLabel.Visible = true;
             // With the description on the left the label is raised by the description height plus
             // 6, otherwise by 4; a 20-pixel description places it 26 pixels above the region's
             // bottom edge.
-            int labelOffset = this.ShowDescription && this.DescriptionLocation == ElementPosition.Left ? ((RegionBase)this.Description).Size.Height + 6 : 4;
-            SMath.Drawing.GraphicsExtensions.DrawImage(e.Graphics, this._CurrentValueLabel.MakeImage(), e.ClipRectangle.Location.X - 2f, e.ClipRectangle.Location.Y + ((RegionBase)this).Size.Height - labelOffset);
+            int labelOffset = this.ShowDescription && this.DescriptionLocation == ElementPosition.Left ? this.Description.Size.Height + 6 : 4;
+            SMath.Drawing.GraphicsExtensions.DrawImage(e.Graphics, this._CurrentValueLabel.MakeImage(), e.ClipRectangle.Location.X - 2f, e.ClipRectangle.Location.Y + this.Size.Height - labelOffset);
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace SliderRegion
                 }
                 // Double-click detection is limited to the canvas rectangle offset by one pixel
                 // and happens only in the editor outside presentation mode.
-                Rectangle rectangle = new Rectangle(new Point(1, 1), ((RegionBase)base.canv).Size);
+                Rectangle rectangle = new Rectangle(new Point(1, 1), base.canv.Size);
                 if (!this._IsViewerApplication && this.Parent.Status != DocumentStatus.Presentation && rectangle.Contains(new Point((int)e.Location.X, (int)e.Location.Y)))
                 {
                     // The first press enables doubleClickTimer; a press arriving while it is still
@@ -540,7 +540,7 @@ namespace SliderRegion
             base.OnKeyPress(e);
             // Keys typed into the description are left alone so '+' and '-' can be entered as
             // text.
-            if (this.ShowDescription && ((RegionBase)this.Description).Focused)
+            if (this.ShowDescription && this.Description.Focused)
                 return;
             if (e.KeyChar == '-')
             {
@@ -559,7 +559,7 @@ namespace SliderRegion
         /// </summary>
         public override bool Paste(IClipboardManager clipboard)
         {
-            if (!this.ShowDescription || !((RegionBase)this.Description).Focused)
+            if (!this.ShowDescription || !this.Description.Focused)
             {
                 string text = (string)clipboard.GetData(DataFormats.UnicodeText);
                 if (string.IsNullOrEmpty(text) || char.IsDigit(text[0]) || text.IndexOfAny(new[]
@@ -778,7 +778,7 @@ namespace SliderRegion
         public void ShowLock()
         {
             base.canv._LockTimer.Start();
-            ((RegionBase)base.canv).Invalidate();
+            base.canv.Invalidate();
         }
 
         /// <summary>
@@ -810,7 +810,7 @@ namespace SliderRegion
             {
                 // Entries with no result or an empty result are skipped without being marked as
                 // visited.
-                if (!(store[storeIndex].Result == (Entry)null) && store[storeIndex].Result.Items.Length != 0 && !visitedNames.Contains(store[storeIndex].Name))
+                if (store[storeIndex].Result != null && store[storeIndex].Result.Items.Length != 0 && !visitedNames.Contains(store[storeIndex].Name))
                 {
                     bool isFunction = store[storeIndex].Result.Type == TermType.Function;
                     bool isMatrix = isFunction && store[storeIndex].Result.Text == Functions.Mat;
@@ -1041,8 +1041,8 @@ namespace SliderRegion
         /// </summary>
         private void UpdateValueLabelText(bool updateWorksheetCanvas = false)
         {
-            ((Control)this._CurrentValueLabel).Text = string.Format("{0:N" + this.DecimalPlaces.ToString() + "}", this.Value);
-            base.canv.CalculateThumbLabelSize(((Control)this._CurrentValueLabel).Text);
+            this._CurrentValueLabel.Text = string.Format("{0:N" + this.DecimalPlaces.ToString() + "}", this.Value);
+            base.canv.CalculateThumbLabelSize(this._CurrentValueLabel.Text);
 
             // Calls for Worksheet Redesigning (only if requested)
             if (updateWorksheetCanvas) { this.UpdateWorksheetCanvas(); }
@@ -1056,7 +1056,7 @@ namespace SliderRegion
         {
             if (this._IsViewerApplication)
                 return;
-            if (this.Parent != null && !this.ShowThumbLabel && !string.IsNullOrEmpty(((Control)this._CurrentValueLabel).Text))
+            if (this.Parent != null && !this.ShowThumbLabel && !string.IsNullOrEmpty(this._CurrentValueLabel.Text))
                 this.Parent.Invalidate();
         }
 
